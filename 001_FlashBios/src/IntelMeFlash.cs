@@ -1,0 +1,84 @@
+using System;
+using System.IO.Compression;
+using System.Diagnostics;
+using System.IO;
+
+namespace FlashBios
+{
+    class IntelMeFlash
+    {
+        const string ME_ZIP      = "IntelMeFlash.zip";
+        const string ME_UPD_BAT  = "MeUpd.bat";
+        const string FLASH_FOLDER = "IntelMeFlash";
+
+        public IntelMeFlash()
+        {
+        }
+
+        ~IntelMeFlash()
+        {
+        }
+
+        public bool ExtractZip()
+        {
+            bool result = false;
+
+            try
+            {
+                String temp_path = System.IO.Path.GetTempPath();
+                String temp_zip = System.IO.Path.Combine(temp_path, ME_ZIP);
+                String temp_dir = System.IO.Path.Combine(temp_path, FLASH_FOLDER);
+
+                /* Remove temp_dir. */
+                if (System.IO.Directory.Exists(temp_dir))
+                {
+                    System.IO.Directory.Delete(temp_dir, true);
+                }
+
+                /* Extract zip to temp_path. */
+                ZipFile.ExtractToDirectory(temp_zip, temp_path);
+
+                result = true;
+            }
+            catch (Exception)
+            {
+            }
+
+            return result;
+        }
+
+        public bool ExcuteFlash()
+        {
+            bool result = false;
+           
+            if (0 == ExcuteFlashBatch()) { result = true; }
+
+            return result;
+        }
+
+        int ExcuteFlashBatch()
+        {
+            string commandFileName = string.Empty;
+            string commandParameters = string.Empty;
+            string output = string.Empty;
+            int ret = 0;
+
+            commandFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), FLASH_FOLDER, ME_UPD_BAT);
+            commandParameters = "";
+
+            ProcessStartInfo info = new ProcessStartInfo();
+            info.Arguments = commandParameters;
+            info.FileName = commandFileName;
+            info.WindowStyle = ProcessWindowStyle.Normal;
+            info.CreateNoWindow = false;
+
+            using (Process proc = Process.Start(info))
+            {
+                proc.WaitForExit();
+                ret = proc.ExitCode;
+            }
+
+            return ret;
+        }
+    }
+}

@@ -1,0 +1,239 @@
+using System;
+using System.Text;
+using Interop.belrizo;
+
+namespace fblib
+{
+    enum BIOS_VENDOR_TYPE
+    {
+        BVT_AWARD = 1,
+        BVT_AMI,
+        BVT_AMI_UEFI,
+        BVT_MAX_FIELD,
+    }
+
+    public class FlashMgr
+    {
+        public FlashMgr()
+        {
+        }
+
+        ~FlashMgr()
+        {
+        }
+
+        public void GetFlashInfo(out string szFlashType, out string szFlashSize)
+        {
+            RetrieveFlashInfo(out szFlashType, out szFlashSize);
+
+            return;
+        }
+
+        public void GetBiosInfo(out string szBiosModalname, out string szBiosPartNumber, out string szBiosVendor)
+        {
+            RetrieveBiosInfo(out szBiosModalname, out szBiosPartNumber, out szBiosVendor);
+
+            return;
+        }
+
+        public byte SaveBios(int mode, string szFilePath)
+        {
+            byte bControl = 0;
+
+            bControl = SaveCurrentBios(mode, szFilePath);
+
+            return bControl;
+        }
+
+        public byte FlashBios(int mode, string szFilePath)
+        {
+            byte bControl = 0;
+
+            bControl = FlashCurrentBios(mode, szFilePath);
+
+            return bControl;
+        }
+
+        public void GetProgressStatus(ref int iAction, ref int iProgress, ref int iFlag)
+        {
+            RetrieveProgressStatus(ref iAction,ref iProgress, ref iFlag );
+            return;
+        }
+
+        public Boolean GetIs9SeriesMotherBoard()
+        {
+            Boolean IsSNT9xx = false;
+            IsSNT9xx = Is9SeriesMB();
+
+            return IsSNT9xx;
+        }
+
+        private void RetrieveFlashInfo(out string szFlashType, out string szFlashSize)
+        {
+            uint uFlashType = 0;
+            string szType = String.Empty;
+            StringBuilder sbFlashModalName = new StringBuilder("", 80);
+
+            try
+            {
+                NativeFlashBios.Get_Flash_InfoEx(sbFlashModalName, ref uFlashType);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                throw;
+            }
+
+            switch (uFlashType)
+            {
+                case 0x100000:
+                    szType = "8M bits";
+                    break;
+                case 0x200000:
+                    szType = "16M bits";
+                    break;
+                case 0x800000:
+                    szType = "64M bits";
+                    break;
+                case 0x80000:
+                    szType = "4M bits";
+                    break;
+                case 0x60000:
+                    szType = "3M bits";
+                    break;
+                case 0x40000:
+                    szType = "2M bits";
+                    break;
+                case 0x400000:
+                    szType = "32M bits";
+                    break;
+                case 0x1000000:
+                    szType = "128M bits";
+                    break;
+                default:
+                    szType = "Unknown";
+                    break;
+            }
+
+            szFlashType = sbFlashModalName.ToString();
+            szFlashSize = szType;
+
+            return;
+        }
+
+        private void RetrieveBiosInfo(out string szBiosModalname, out string szBiosPartNumber, out string szBiosVendor)
+        {
+            long lVendorType = 0;
+            string szVendor = String.Empty;
+            StringBuilder sbName = new StringBuilder("", 80);
+            StringBuilder sbPartNumber = new StringBuilder("", 9);
+
+            try
+            {
+                NativeFlashBios.Get_Bios_InfoEx(sbName, sbPartNumber, ref lVendorType);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                throw;
+            }
+
+            switch (lVendorType)
+            {
+                case (int)BIOS_VENDOR_TYPE.BVT_AWARD:
+                    szVendor = "AWARD BIOS";
+                    break;
+                case (int)BIOS_VENDOR_TYPE.BVT_AMI:
+                    szVendor = "AMI BIOS";
+                    break;
+                case (int)BIOS_VENDOR_TYPE.BVT_AMI_UEFI:
+                    szVendor = "AMI UEFI BIOS";
+                    break;
+                default:
+                    szVendor = "Unknown BIOS";
+                    break;
+            }
+
+            szBiosModalname = sbName.ToString();
+            szBiosPartNumber = sbPartNumber.ToString();
+            szBiosVendor = szVendor;
+
+            return;
+        }
+
+        private byte SaveCurrentBios(int mode, string szFilePath)
+        {
+            byte bControl = 0;
+            StringBuilder sbFilePath = new StringBuilder(szFilePath);
+            try
+            {
+                bControl = NativeFlashBios.SaveBiosEx(mode, sbFilePath);
+                if (bControl != 0)
+                {
+                    return bControl;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                throw;
+            }
+            return bControl;
+        }
+
+        private byte FlashCurrentBios(int mode, string szFilePath)
+        {
+            byte bControl = 0;
+
+            StringBuilder sbFilePath = new StringBuilder(szFilePath);
+
+            try
+            {
+                bControl = NativeFlashBios.FlashBiosEx(mode, sbFilePath, true, true, 0);
+
+                if (bControl != 0)
+                {
+                    return bControl;
+                }
+
+
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                throw;
+            }
+
+            return bControl;
+        }
+
+        private void RetrieveProgressStatus(ref int iAction, ref int iProgress, ref int iFlag)
+        {
+            try
+            {
+                NativeFlashBios.Get_Progress_Status(ref iAction,ref iProgress, ref iFlag);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                throw;
+            }
+        }
+
+        private Boolean Is9SeriesMB()
+        {
+            ulong ulace = 0;
+            const uint CSM_BASE_ADDR_SNT = 0x80000000;
+            Boolean IsSNT9xx = false;
+
+            ulace = CSM_BASE_ADDR_SNT;
+            ulace |= 0xF800; //NVM_BASE_ADDR_SNT;
+
+            NativeYccMethods.gb_outpd(0x0CF8, ulace);
+
+            NativeYccMethods.gb_inpd(0x0CFC);
+
+            return IsSNT9xx;
+        }
+    }
+}

@@ -8,6 +8,22 @@ namespace fblib
     {
         const string FB_CHANGE_LOGO_EXE = "ChangeLogo.exe";
 
+        /// <summary>
+        /// ChangeLogo.exe exit codes; 1 to 17 are errors, each with its ChangeLogoError text.
+        /// </summary>
+        public enum ChangeLogoInternalErr
+        {
+            I_CL_ERR_NONE = 0,
+            I_CL_ERR_NO_CHANGE = 1,
+            I_CL_ERR_INVALID_PFAT = 3,
+            I_CL_ERR_INVALID_LOGO = 4,
+            I_CL_ERR_README_FILE = 10,
+            I_CL_ERR_INSTL_FILE = 11,
+            I_CL_ERR_CFG_FILE = 12,
+            I_CL_ERR_CTD_FILE = 13,
+            I_CL_ERR_MAX = 18,
+        }
+
         public ChangeLogoMgr()
         {
         }

@@ -36,4 +36,43 @@ namespace FlashBios
         SC_CAPSULE_BIOS_REALTIME_FLASH = 4, 
         SC_CAPSULE_BIOS_AMD32M = 5
     }
+
+    /// <summary>
+    /// The flow a wizard page belongs to, passed from page to page as iMainIndex.
+    /// </summary>
+    public enum FB_PAGE_TAG
+    {
+        UPDATE_SERVER_NO_RECORD_PAGE = 1,
+        UPDATE_FILE_PAGE = 2,
+        UPDATE_SERVER_SAVE_LOGO = 3,
+        UPDATE_SERVER_PAGE = 4
+    }
+
+    public enum MessageBoxMode
+    {
+        MSBMF_ASK_REBOOT = 3
+    }
+
+    /// <summary>
+    /// The mode FlashMgr.FlashBios and FlashMgr.SaveBios are called with.
+    /// </summary>
+    public enum Votage
+    {
+        Falsh_Update = 2,
+        Falsh_Save = 3
+    }
+
+    /// <summary>
+    /// The action FlashMgr.GetProgressStatus reports.
+    /// </summary>
+    public enum FlashStatus
+    {
+        Idle = 0,
+        Saving = 1,
+        Reading = 2,
+        Writing = 3,
+        Erasing = 4,
+        Downloading = 5,
+        Verifying = 6
+    }
 }

@@ -999,6 +999,14 @@ namespace FlashBios
         private void _featureListBox_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             string errMsg = String.Empty;
+
+            ToolMeta tool = _featureListBox.SelectedItem as ToolMeta;
+            if (tool == null)
+            {
+                return;
+            }
+
+            _featureFrame.Source = new Uri(tool.MetaFile, UriKind.Relative);
         }
 
         private void AskCloseOtherProcess()

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using Norrano.WinRegistry;
-using Norrano.Message;
 
 namespace Norrano.EnvironemntControl.Memory
 {

@@ -36,7 +36,8 @@ static int load_settings(void)
         return 0;
     copy_value(path, sizeof path, info.dli_fname);
     char *slash = strrchr(path, '/');
-    snprintf(slash ? slash + 1 : path, sizeof path - (slash ? slash + 1 - path : 0), "FBIOS.cfg");
+    size_t folder = slash ? (size_t)(slash + 1 - path) : 0;
+    snprintf(path + folder, sizeof path - folder, "FBIOS.cfg");
     FILE *f = fopen(path, "r");
     if (!f)
         return 0;

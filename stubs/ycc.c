@@ -1,19 +1,16 @@
 /*
  * Stand-in for the vendor's port I/O driver (ycc.dll), for machines without it: only the two
- * calls FlashMgr.Is9SeriesMB makes. No PCI device answers here, so a configuration read returns
- * 0xFFFFFFFF, as an absent device does.
+ * calls FlashMgr.Is9SeriesMB makes. No PCI device answers here: whatever configuration address
+ * is written to port 0xCF8, a read of 0xCFC returns 0xFFFFFFFF, as an absent device gives.
  */
-static unsigned long long config_address;
-
 void gb_outpd(unsigned int Port, unsigned long long DataValue)
 {
-    if (Port == 0x0CF8)
-        config_address = DataValue;
+    (void)Port;
+    (void)DataValue;
 }
 
 unsigned int gb_inpd(unsigned int Port)
 {
     (void)Port;
-    (void)config_address;
     return 0xFFFFFFFFu;
 }

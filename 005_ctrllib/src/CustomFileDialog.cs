@@ -7,13 +7,13 @@ using System.Windows.Controls;
 namespace ctrllib
 {
     /// <summary>
-    /// Opens one file through picker.filePicker. Filter patterns may be separated by '|' or ';'.
+    /// What the suite's open and save dialogs share; the owner may be null.
     /// </summary>
-    public class CustomOpenFileDialog
+    public abstract class CustomFileDialog
     {
-        private Window m_owner;
+        protected Window m_owner;
 
-        public CustomOpenFileDialog(Window owner)
+        protected CustomFileDialog(Window owner)
         {
             m_owner = owner;
         }
@@ -23,7 +23,22 @@ namespace ctrllib
         public string DefaultExt { get; set; }
         public string Filter { get; set; }
 
-        public bool? ShowDialog()
+        /// <summary>
+        /// False when the dialog is cancelled or nothing is chosen.
+        /// </summary>
+        public abstract bool? ShowDialog();
+    }
+
+    /// <summary>
+    /// Opens one file through picker.filePicker. Filter patterns may be separated by '|' or ';'.
+    /// </summary>
+    public class CustomOpenFileDialog : CustomFileDialog
+    {
+        public CustomOpenFileDialog(Window owner) : base(owner)
+        {
+        }
+
+        public override bool? ShowDialog()
         {
             picker.filePicker dialog = new picker.filePicker();
             dialog.Owner = m_owner;
@@ -49,21 +64,13 @@ namespace ctrllib
     /// Picks a folder through picker.pathPicker; FileName then names a file in it, with
     /// DefaultExt added when FileName has no extension.
     /// </summary>
-    public class CustomSaveFileDialog
+    public class CustomSaveFileDialog : CustomFileDialog
     {
-        private Window m_owner;
-
-        public CustomSaveFileDialog(Window owner)
+        public CustomSaveFileDialog(Window owner) : base(owner)
         {
-            m_owner = owner;
         }
 
-        public string Title { get; set; }
-        public string FileName { get; set; }
-        public string DefaultExt { get; set; }
-        public string Filter { get; set; }
-
-        public bool? ShowDialog()
+        public override bool? ShowDialog()
         {
             picker.pathPicker dialog = new picker.pathPicker();
             dialog.Owner = m_owner;

@@ -5,11 +5,10 @@ using System.Windows.Controls;
 namespace picker
 {
     /// <summary>
-    /// Icon kinds of sdFILEINFO: OTHERS is a file, FOLDER a folder.
+    /// Icon kinds of sdFILEINFO: OTHERS is a file.
     /// </summary>
     public enum IconType
     {
-        FOLDER,
         OTHERS
     }
 

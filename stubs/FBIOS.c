@@ -19,7 +19,7 @@
 
 static char chip[1024], model[MAX_MODAL_NAME], part[MAX_PART_NUMBER], flash[MAX_MODAL_NAME];
 static long long vendor;
-static volatile int action, progress, flag;
+static volatile int action, progress;
 
 static void copy_value(char *to, size_t size, const char *from)
 {
@@ -85,7 +85,6 @@ static void finish(void)
 {
     action = 0;
     progress = 100;
-    flag = 0;
 }
 
 void Get_Bios_InfoEx(char *szBiosModalname, char *szBiosPartnumber, long long *lBiosVenderType)
@@ -162,5 +161,5 @@ void Get_Progress_Status(int *iAction, int *iProgress, int *iFlag)
 {
     *iAction = action;
     *iProgress = progress;
-    *iFlag = flag;
+    *iFlag = 0;
 }

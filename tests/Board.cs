@@ -18,12 +18,14 @@ namespace fblib.Tests
         public static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
         public static readonly string Chip = Path.Combine(Folder, "chip.bin");
 
-        public static byte[] Setup(int vendor = 3, int size = 256 * 1024, int seed = 1)
+        public static byte[] Setup(int vendor = 3, int size = 256 * 1024, int seed = 1, uint lpc = 0xFFFFFFFF)
         {
             byte[] bytes = Bytes(size, seed);
             File.WriteAllBytes(Chip, bytes);
             File.WriteAllText(Path.Combine(Folder, "FBIOS.cfg"),
                 $"chip={Chip}\nmodel={Model}\npart={PartNumber}\nvendor={vendor}\nflash={ChipName}\n");
+            // The ycc stand-in's PCI configuration space: the LPC bridge's vendor and device ID.
+            File.WriteAllText(Path.Combine(Folder, "ycc.cfg"), $"8000F800 {lpc:X8}\n");
             return bytes;
         }
 

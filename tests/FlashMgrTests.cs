@@ -17,6 +17,11 @@ namespace fblib.Tests
             Assert.Equal(new[] { Board.Model, Board.PartNumber, "AMI UEFI BIOS" }, new[] { model, part, vendor });
             Assert.Equal(new[] { Board.ChipName, "2M bits" }, new[] { chip, size });
             Assert.False(fm.GetIs9SeriesMotherBoard());
+
+            Board.Setup(lpc: 0x8CC48086);
+            Assert.True(fm.GetIs9SeriesMotherBoard());
+            Board.Setup(lpc: 0x8C448086);
+            Assert.False(fm.GetIs9SeriesMotherBoard());
         }
 
         [Fact]

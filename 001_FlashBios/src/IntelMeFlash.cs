@@ -25,7 +25,9 @@ namespace FlashBios
 
             try
             {
-                String temp_path = System.IO.Path.GetTempPath();
+                // Kept in the program's own folder, not the user's shared temp folder, so no other
+                // process can swap the archive or the batch file before it runs.
+                String temp_path = AppDomain.CurrentDomain.BaseDirectory;
                 String temp_zip = System.IO.Path.Combine(temp_path, ME_ZIP);
                 String temp_dir = System.IO.Path.Combine(temp_path, FLASH_FOLDER);
 
@@ -63,7 +65,7 @@ namespace FlashBios
             string output = string.Empty;
             int ret = 0;
 
-            commandFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), FLASH_FOLDER, ME_UPD_BAT);
+            commandFileName = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, FLASH_FOLDER, ME_UPD_BAT);
             commandParameters = "";
 
             ProcessStartInfo info = new ProcessStartInfo();

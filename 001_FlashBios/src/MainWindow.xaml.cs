@@ -66,6 +66,8 @@ namespace FlashBios
             // m_themes and does nothing while the list is empty.
             InitSkinLibrary();
             gsi.GetColor(out currSkinColor);
+            // Stored so the change handler compares a registry event with the skin in use.
+            this.SkinColor = currSkinColor;
             ChangeSkin(currSkinColor);
             ChangeWindowIcon(currSkinColor);
 
@@ -768,14 +770,14 @@ namespace FlashBios
                     return;
                 }
 
-                ChangeSkin(skinColor);
+                // The event arrives on a WMI worker thread, so the resource, list and icon updates
+                // are sent to the UI thread through the dispatcher.
+                this.Dispatcher.Invoke(new OnChangeToolChainSkin(ChangeSkin), skinColor);
 
-                // Store the colour before the UI updates, so a later event with the same colour is
-                // ignored even if an update below throws.
+                // Store the colour before the list and icon updates, so a later event with the
+                // same colour is ignored even if an update below throws.
                 this.SkinColor = skinColor;
 
-                // The event arrives on a WMI worker thread, so list and icon updates are sent to
-                // the UI thread through the dispatcher.
                 this.Dispatcher.Invoke(new OnChangeToolChainSkin(ChangeToolChainSkin), skinColor);
                 this.Dispatcher.Invoke(new OnChangeToolChainSkin(ChangeWindowIcon), skinColor);
             }

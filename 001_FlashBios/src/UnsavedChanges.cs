@@ -236,7 +236,7 @@ namespace FlashBios
                 XmlSerializer objXmlSerializer = new XmlSerializer(typeof(UnsavedChangesData));
                 // FileMode.Open throws FileNotFoundException if the file was removed after the
                 // Exists check.
-                Stream objStream = new FileStream(FilePath, FileMode.Open);
+                using Stream objStream = new FileStream(FilePath, FileMode.Open);
 
                 // An element missing from the file leaves its flag at false.
                 objUnsavedChangesData = (UnsavedChangesData)objXmlSerializer.Deserialize(objStream);
@@ -270,7 +270,7 @@ namespace FlashBios
                     objUnsavedChangesData = new UnsavedChangesData();
 
                 XmlSerializer objXmlSerializer = new XmlSerializer(typeof(UnsavedChangesData));
-                Stream objStream = new FileStream(FilePath, FileMode.Open);
+                using Stream objStream = new FileStream(FilePath, FileMode.Open);
 
                 objUnsavedChangesData = (UnsavedChangesData)objXmlSerializer.Deserialize(objStream);
                 objStream.Close();
@@ -302,7 +302,7 @@ namespace FlashBios
                     objUnsavedChangesData = new UnsavedChangesData();
 
                 XmlSerializer objXmlSerializer = new XmlSerializer(typeof(UnsavedChangesData));
-                Stream objStream = new FileStream(FilePath, FileMode.Open);
+                using Stream objStream = new FileStream(FilePath, FileMode.Open);
 
                 objUnsavedChangesData = (UnsavedChangesData)objXmlSerializer.Deserialize(objStream);
                 objStream.Close();

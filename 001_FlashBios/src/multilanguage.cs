@@ -151,9 +151,12 @@ namespace FlashBios
                     strLanguage = STR_LANGUAGE_TRADITIONAL_CHINESE;
                     break;
                 case 4100: // SGP
+                    strLanguage = STR_LANGUAGE_SIMPLE_CHINESE;
+                    break;
+                case 3076: // HK
                     strLanguage = STR_LANGUAGE_TRADITIONAL_CHINESE;
                     break;
-                case 31748: // HK
+                case 31748: // CHT neutral
                     strLanguage = STR_LANGUAGE_TRADITIONAL_CHINESE;
                     break;
                 case 1025: // KSA
@@ -416,8 +419,8 @@ namespace FlashBios
             {
                 // The 32-bit view is forced so a 64-bit process reads the same location that
                 // 32-bit writers use.
-                RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                RegistryKey appCenterKey = localKey.OpenSubKey(REG_APP_CENTER_KEY);
+                using RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                using RegistryKey appCenterKey = localKey.OpenSubKey(REG_APP_CENTER_KEY);
                 lang = (string)appCenterKey.GetValue(REG_LANGUAGE_NAME);
 
                 res = (0 < lang.Length) ? true : false;
@@ -441,9 +444,9 @@ namespace FlashBios
 
             try
             {
-                RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                using RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-                RegistryKey currentUserKey = localKey.OpenSubKey(REG_APP_CENTER_KEY);
+                using RegistryKey currentUserKey = localKey.OpenSubKey(REG_APP_CENTER_KEY);
                 strBiosLanguageFromApp = (string)currentUserKey.GetValue(REG_LANGUAGE_NAME);
 
                 // App setting is illegal. Don't care about the scenario here.

@@ -231,7 +231,9 @@ namespace fblib
 
             NativeYccMethods.gb_outpd(0x0CF8, ulace);
 
-            NativeYccMethods.gb_inpd(0x0CFC);
+            // Vendor and device ID of the LPC bridge: Intel (8086h) with a 9-series device ID,
+            // 8CC0h to 8CCFh.
+            IsSNT9xx = ((NativeYccMethods.gb_inpd(0x0CFC) & 0xFFF0FFFF) == 0x8CC08086);
 
             return IsSNT9xx;
         }

@@ -151,10 +151,10 @@ namespace fblib
 
             try
             {
-                FtpWebResponse respFTP = (FtpWebResponse)reqFTP.GetResponse();
-                Stream respStream = respFTP.GetResponseStream();
+                using FtpWebResponse respFTP = (FtpWebResponse)reqFTP.GetResponse();
+                using Stream respStream = respFTP.GetResponseStream();
 
-                var fs = new FileStream(szPath + szDownloadFileName, FileMode.Create);
+                using var fs = new FileStream(szPath + szDownloadFileName, FileMode.Create);
                 int bs = (int)2048;
                 byte[] buffer = new byte[bs];
                 int readCount = respStream.Read(buffer, 0, bs);
@@ -215,10 +215,10 @@ namespace fblib
             request.UsePassive = false;
             try
             {
-                FtpWebResponse respFTP = (FtpWebResponse)request.GetResponse();
-                Stream respStream = respFTP.GetResponseStream();
+                using FtpWebResponse respFTP = (FtpWebResponse)request.GetResponse();
+                using Stream respStream = respFTP.GetResponseStream();
 
-                var fs = new FileStream(szLocalPath + FB_BIOS_INI_FILE, FileMode.Create);
+                using var fs = new FileStream(szLocalPath + FB_BIOS_INI_FILE, FileMode.Create);
                 int bs = (int)2048;
                 byte[] buffer = new byte[bs];
                 int readCount = respStream.Read(buffer, 0, bs);

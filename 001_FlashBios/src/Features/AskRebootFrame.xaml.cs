@@ -206,6 +206,7 @@ namespace FlashBios.Features
             Timer t = new Timer()
             {
                 Interval = 10000,
+                AutoReset = false,
             };
             t.Elapsed += new ElapsedEventHandler(_delayTimer_Elapsed1);
             t.Start();
@@ -221,6 +222,7 @@ namespace FlashBios.Features
         {
             Timer t = new Timer() {
                 Interval = 1000,
+                AutoReset = false,
             };
 
             t.Elapsed +=new ElapsedEventHandler(_delayTimer_Elapsed);

@@ -201,22 +201,6 @@ namespace FlashBios.Features
 
         private void btnNextButton_Click(object sender, RoutedEventArgs e)
         {
-            if (m_MainIndex == FrameIndex.FaceWizard)
-            {
-                WarnMsgFrame msgFrameMenu = new WarnMsgFrame(m_MainIndex, true, this.m_szPicPath, this.m_szBiosPath);
-                msgFrameMenu.InitialWindowFrame(this.m_frameSettingArea);
-
-                this.m_frameSettingArea.NavigationService.Navigate(msgFrameMenu);
-            }
-            else if (m_MainIndex == FrameIndex.UpdatefromFile || m_MainIndex == FrameIndex.UpdatefromServer)
-            {
-                WarnMsgFrame msgFrameMenu = new WarnMsgFrame(m_MainIndex, false, this.m_szPicPath, this.m_szBiosPath);
-                msgFrameMenu.InitialWindowFrame(this.m_frameSettingArea);
-                msgFrameMenu.InitialKeepPassword(m_bKeepPasswordFlag);
-                msgFrameMenu.InitialUpdateBkBios(m_bUpdateBkBiosFlag);
-                this.m_frameSettingArea.NavigationService.Navigate(msgFrameMenu);
-            }
-
             // A picture path is passed on only while Use Face Wizard is checked.
             if (this._chkBoxUseFw.IsChecked == false)
             {
@@ -690,7 +674,7 @@ namespace FlashBios.Features
                 System.Windows.Media.Imaging.BitmapImage bi3 = new System.Windows.Media.Imaging.BitmapImage();
 
                 bi3.BeginInit();
-                bi3.UriSource = new Uri(this._txtboxPathSetting.Text, UriKind.Relative);
+                bi3.UriSource = new Uri(this._txtboxPathSetting.Text, UriKind.RelativeOrAbsolute);
 
                 // OnLoad reads the whole file during EndInit. The file is not held open
                 // afterwards, and decode errors are caught by this try.

@@ -110,7 +110,7 @@ namespace FlashBios.Features
             {
                 binding.XPath = "Bios/WarnMsg/MeDiffVer";
             }
-
+            _txtSecTitle.SetBinding(TextBlock.TextProperty, binding);
 
         }
         private void RetrieveText4MultiLanguage(Norrano.MultiLanguage.MessageType messageType, string textNodeName, out string pDisplayText)

@@ -253,6 +253,7 @@ namespace FlashBios.Features
             InitializeComponent();
 
             m_bLoadDefaultFlag = false;
+            LoadResource();
 
             if (mainIndex == FrameIndex.Unknow || string.IsNullOrEmpty(szPicPath) || string.IsNullOrEmpty(szBiosPath))
             {
@@ -263,8 +264,6 @@ namespace FlashBios.Features
             }
 
             InitialVaribles();
-
-            LoadResource();
 
             this.Loaded += new RoutedEventHandler(ProgressWindow_Loaded);
             this.Unloaded += new RoutedEventHandler(ProgressWindow_Unloaded);
@@ -451,7 +450,7 @@ namespace FlashBios.Features
         /// <summary>
         /// Polls FlashMgr every 10 ms until it is cancelled or finished. Finished means progress
         /// 100, device 0, status 0 and the work proc has reported success. A failing proc cancels
-        /// instead, because success is never set.
+        /// instead, because success is never set, and polling also stops once it has ended.
         /// </summary>
         private void PerformLongRunningOperation(object sender, DoWorkEventArgs e)
         {
@@ -482,6 +481,12 @@ namespace FlashBios.Features
 
                     System.Threading.Thread.Sleep(10);
                     if ((nProgress == 100) && (nDeviceId == 0) && (nStatus == 0) && (m_bIsFinishProcess == true))
+                    {
+                        break;
+                    }
+                    // A proc that has ended without success ends the polling too, whether or not
+                    // it reached a worker to cancel.
+                    if ((m_workerThread.IsAlive == false) && (m_bIsFinishProcess == false))
                     {
                         break;
                     }
@@ -641,7 +646,7 @@ namespace FlashBios.Features
                             {
                                 MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
-                    m_backgroundWorker.CancelAsync();
+                    if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                     return;
                 }
             }
@@ -653,7 +658,7 @@ namespace FlashBios.Features
             {
                 if (null != biosDecoder) biosDecoder.Active(LPCBIOSDecodeAddressActionTypes.AddressActionTypePort72);
                 // Released on the thread that took it in this proc, as Mutex ownership requires.
-                if (null != mutex) mutex.ReleaseMutex();
+                if (null != mutex) { mutex.ReleaseMutex(); mutex.Dispose(); }
 
                 if (!string.IsNullOrEmpty(expErrTxt) || !string.IsNullOrWhiteSpace(expErrTxt))
                 {
@@ -756,7 +761,7 @@ namespace FlashBios.Features
                     {
                         errString = "Me fail!!";
                         m_bDiffMeVer = true;
-                        m_backgroundWorker.CancelAsync();
+                        if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                     }
                     else
                     {
@@ -780,7 +785,7 @@ namespace FlashBios.Features
             finally
             {
                 if (null != biosDecoder) biosDecoder.Active(LPCBIOSDecodeAddressActionTypes.AddressActionTypePort72);
-                if (null != mutex) mutex.ReleaseMutex();
+                if (null != mutex) { mutex.ReleaseMutex(); mutex.Dispose(); }
 
                 if (!string.IsNullOrEmpty(expErrTxt) || !string.IsNullOrWhiteSpace(expErrTxt))
                 {
@@ -816,6 +821,13 @@ namespace FlashBios.Features
             System.Threading.Mutex mutex = null;
             LPCBIOSDecodeUsages bd_usage = LPCBIOSDecodeUsages.Unknown;
             LPCBIOSDecode biosDecoder = null;
+            SpecialCaseValue specialCaseVal = SpecialCaseValue.SC_UNKNOWN;
+            // Read here as UpdateFromServerProc does: after a server update OnOperationCompleted
+            // reads m_UpdMethod to decide on the ME flash.
+            if (GetSpecialCaseInfo(out specialCaseVal) == true)
+            {
+                m_UpdMethod = specialCaseVal;
+            }
 
             m_bDiffMeVer = false;
 
@@ -869,7 +881,7 @@ namespace FlashBios.Features
                             {
                                 MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
-                    m_backgroundWorker.CancelAsync();
+                    if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                     return;
                 }
 
@@ -901,7 +913,7 @@ namespace FlashBios.Features
                     {
                         errString = "Me fail!!";
                         m_bDiffMeVer = true;
-                        m_backgroundWorker.CancelAsync();
+                        if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                     }
                     else
                     {
@@ -925,7 +937,7 @@ namespace FlashBios.Features
             finally
             {
                 if (null != biosDecoder) biosDecoder.Active(LPCBIOSDecodeAddressActionTypes.AddressActionTypePort72);
-                if (null != mutex) mutex.ReleaseMutex();
+                if (null != mutex) { mutex.ReleaseMutex(); mutex.Dispose(); }
 
                 if (!string.IsNullOrEmpty(expErrTxt) || !string.IsNullOrWhiteSpace(expErrTxt))
                 {
@@ -993,7 +1005,7 @@ namespace FlashBios.Features
             finally
             {
                 if (null != biosDecoder) biosDecoder.Active(LPCBIOSDecodeAddressActionTypes.AddressActionTypePort72);
-                if (null != mutex) mutex.ReleaseMutex();
+                if (null != mutex) { mutex.ReleaseMutex(); mutex.Dispose(); }
 
                 if (!string.IsNullOrEmpty(expErrTxt) || !string.IsNullOrWhiteSpace(expErrTxt))
                 {
@@ -1013,7 +1025,7 @@ namespace FlashBios.Features
                             {
                                 MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
-                m_backgroundWorker.CancelAsync();
+                if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                 return;
             }
 
@@ -1071,7 +1083,7 @@ namespace FlashBios.Features
                             {
                                 MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
-                m_backgroundWorker.CancelAsync();
+                if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                 return;
             }
 
@@ -1108,7 +1120,7 @@ namespace FlashBios.Features
                     {
                         errString = "Me fail!!";
                         m_bDiffMeVer = true;
-                        m_backgroundWorker.CancelAsync();
+                        if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                     }
                     else
                     {
@@ -1132,7 +1144,7 @@ namespace FlashBios.Features
             finally
             {
                 if (null != biosDecoder) biosDecoder.Active(LPCBIOSDecodeAddressActionTypes.AddressActionTypePort72);
-                if (null != mutex) mutex.ReleaseMutex();
+                if (null != mutex) { mutex.ReleaseMutex(); mutex.Dispose(); }
 
                 if (!string.IsNullOrEmpty(expErrTxt) || !string.IsNullOrWhiteSpace(expErrTxt))
                 {
@@ -1206,7 +1218,7 @@ namespace FlashBios.Features
                             {
                                 MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
-                    m_backgroundWorker.CancelAsync();
+                    if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                     return;
                 }
             }
@@ -1217,7 +1229,7 @@ namespace FlashBios.Features
             finally
             {
                 if (null != biosDecoder) biosDecoder.Active(LPCBIOSDecodeAddressActionTypes.AddressActionTypePort72);
-                if (null != mutex) mutex.ReleaseMutex();
+                if (null != mutex) { mutex.ReleaseMutex(); mutex.Dispose(); }
 
                 if (!string.IsNullOrEmpty(expErrTxt) || !string.IsNullOrWhiteSpace(expErrTxt))
                 {
@@ -1227,6 +1239,12 @@ namespace FlashBios.Features
                                 MetroMessageBox.Show(expErrTxt, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
                 }
+            }
+
+            // A save that threw leaves no fresh image to take the logo from.
+            if (!string.IsNullOrEmpty(expErrTxt))
+            {
+                return;
             }
             
             // Removes any extensionless leftover with the logo base name before extraction.
@@ -1244,7 +1262,7 @@ namespace FlashBios.Features
                             {
                                 MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
-                m_backgroundWorker.CancelAsync();
+                if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                 return;
             }
 
@@ -1269,8 +1287,11 @@ namespace FlashBios.Features
                             {
                                 MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
-                System.IO.File.Delete(szTempPicPath);
-                m_backgroundWorker.CancelAsync();
+                foreach (string fn in szTempFile)
+                {
+                    System.IO.File.Delete(fn);
+                }
+                if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                 return;
             }
 
@@ -1321,7 +1342,7 @@ namespace FlashBios.Features
                             {
                                 MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Stop);
                             }), null);
-                    m_backgroundWorker.CancelAsync();
+                    if (m_backgroundWorker != null) m_backgroundWorker.CancelAsync();
                     return;
                 }
             }
@@ -1350,6 +1371,8 @@ namespace FlashBios.Features
                 var result = pPicker.ShowDialog();
                 if (result == false)
                 {
+                    // No folder was chosen, so no backup is made.
+                    m_bSaveCurrentBiosFlag = false;
                     return;
                 }
                 else

@@ -77,10 +77,12 @@ namespace FlashBios.Features
             LoadResource();
 
             // Strings are loaded before this check because the error box below needs m_szError and
-            // m_szErrPara. On bad input the constructor returns early, so no Loaded/Unloaded
-            // handlers are attached and no worker thread is started.
+            // m_szErrPara. On bad input (an empty value, or an index this page has no worker thread
+            // for) the constructor returns early, so no Loaded/Unloaded handlers are attached and
+            // no worker thread is started.
             if ((mainIndex == FrameIndex.Unknow) ||
-                (string.IsNullOrEmpty(initialValue)))
+                (string.IsNullOrEmpty(initialValue)) ||
+                ((mainIndex != FrameIndex.UpdatefromServer) && (mainIndex != FrameIndex.UpdatefromFile)))
             {
                 MetroMessageBox.Show(m_szErrPara, m_szError,
                                      MessageBoxButton.OK,
@@ -114,8 +116,8 @@ namespace FlashBios.Features
 
             // The worker thread is started from the constructor, before Loaded fires, so it may
             // run before m_backgroundWorker exists. The thread procedures poll for the worker for
-            // that reason. m_workerThread is set only for UpdatefromServer and UpdatefromFile, so
-            // any other index reaches this line with a null thread.
+            // that reason. m_workerThread is set only for UpdatefromServer and UpdatefromFile, the
+            // only indexes the check above lets through.
             m_workerThread.SetApartmentState(ApartmentState.STA);
             m_workerThread.Start();
         }

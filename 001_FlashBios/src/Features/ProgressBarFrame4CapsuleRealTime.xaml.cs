@@ -98,11 +98,13 @@ namespace FlashBios.Features
             //check parameters
             if ( ( mainIndex == FrameIndex.Unknow )
                 || ( String.IsNullOrEmpty(initialValue) )
+                || ( ( mainIndex != FrameIndex.UpdatefromServer ) && ( mainIndex != FrameIndex.UpdatefromFile ) )
                 )
             {
                 MetroControls.MetroMessageBox.Show(m_szErrPara, m_szError, MessageBoxButton.OK, MessageBoxImage.Error);
-                // On bad parameters no Loaded handler is attached and no thread starts, so this
-                // page never shows the progress dialog or begins a write.
+                // On bad parameters (an empty value, or an index this page has no write thread
+                // for) no Loaded handler is attached and no thread starts, so this page never shows
+                // the progress dialog or begins a write.
                 return;
             }
 
@@ -295,9 +297,15 @@ namespace FlashBios.Features
 
                     // On success the loop ends only once the flash thread has set
                     // m_bIsFinishProcess, which happens after FlashBios returns and its finally
-                    // block has run. On failure the flag stays false, so the loop ends only
-                    // through CancelAsync from the flash thread or from Unloaded.
+                    // block has run. On failure the flag stays false, so the loop ends through
+                    // CancelAsync from the flash thread or from Unloaded, or once the flash
+                    // thread has ended.
                     if ((Percent == 100) && (statusIndex == 0) && (ret == 0) && (m_bIsFinishProcess == true))
+                    {
+                        break;
+                    }
+
+                    if ((m_workerThread.IsAlive == false) && (m_bIsFinishProcess == false))
                     {
                         break;
                     }
@@ -446,7 +454,10 @@ namespace FlashBios.Features
                         MetroControls.MetroMessageBox.Show(errString, m_szError, MessageBoxButton.OK, MessageBoxImage.Error);
                     }));
 
-                    m_backgroundWorker.CancelAsync();
+                    if (m_backgroundWorker != null)
+                    {
+                        m_backgroundWorker.CancelAsync();
+                    }
                     return;
                 }
             }
@@ -577,7 +588,10 @@ namespace FlashBios.Features
                     {
                         errString = "Me fail!!";
                         m_bDiffMeVer = true;
-                        m_backgroundWorker.CancelAsync();
+                        if (m_backgroundWorker != null)
+                        {
+                            m_backgroundWorker.CancelAsync();
+                        }
                     }
                     else
                     {

@@ -85,6 +85,10 @@ namespace FlashBios.Features
             {
                 _btnNextSetting.IsEnabled = true;
             }
+            else
+            {
+                _btnNextSetting.IsEnabled = false;
+            }
         }
 
         private void btnNextButton_Click(object sender, RoutedEventArgs e)

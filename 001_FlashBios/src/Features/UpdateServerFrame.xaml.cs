@@ -200,12 +200,12 @@ namespace FlashBios.Features
                 // The selected index is passed as the server number, so the list order must match
                 // the order returned by the server query.
                 bool bResult = m_ServerInfo.ConnectServerFromFtp(_listboxSelect.SelectedIndex);
-                // A failed connection only sets the outputs; execution continues into the model
-                // lookup below, which reassigns them.
+                // A failed connection sets the outputs and stops before the model lookup.
                 if (!bResult)
                 {
                     modelVerInfo = null;
                     szModel = string.Empty;
+                    return;
                 }
             }
             catch (Exception ex)
@@ -370,7 +370,7 @@ namespace FlashBios.Features
             _btnNextSetting.IsEnabled = true;
             if (!bIsFirstTime)
             {
-                _chkBoxKeepPassword.Visibility = Visibility.Hidden;
+                _chkBoxKeepPassword.Visibility = Visibility.Visible;
                 ShowInternetWarnDialog(_listboxSelect.SelectedIndex);
             }
         }

@@ -79,11 +79,11 @@ namespace FlashBios.Features
                     _txtUpdateRiskMessage.Text = szErrorMsg;
                     _btnNextSetting.IsEnabled = false;
 
-                    // Deletes the input image at szBiosPath, which is the same path Back hands to
-                    // FaceWizardFrame.
-                    if (File.Exists(szBiosPath))
+                    // Deletes the partial output image. The input at szBiosPath is the path Back
+                    // hands to FaceWizardFrame, so it stays.
+                    if (File.Exists(szTempBiosFilePath))
                     {
-                        File.Delete(szBiosPath);
+                        File.Delete(szTempBiosFilePath);
                     }
 
                     return;

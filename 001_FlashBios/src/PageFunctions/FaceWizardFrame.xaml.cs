@@ -512,7 +512,7 @@ namespace FlashBios.PageFunctions
             {
                 BitmapImage imageSource = new BitmapImage();
                 imageSource.BeginInit();
-                imageSource.UriSource = new System.Uri(_txtboxPathSetting.Text, UriKind.Relative);
+                imageSource.UriSource = new System.Uri(_txtboxPathSetting.Text, UriKind.RelativeOrAbsolute);
                 imageSource.CacheOption = BitmapCacheOption.OnLoad;
                 imageSource.EndInit();
                 _imageSetting.Source = imageSource;

@@ -343,6 +343,12 @@ namespace FlashBios.PageFunctions
                     {
                         break;
                     }
+                    // A job thread that has ended without setting m_bIsFinishProcess failed, so
+                    // polling ends too, whether or not the job cancelled it.
+                    if (m_workerThread.IsAlive == false && m_bIsFinishProcess == false)
+                    {
+                        break;
+                    }
                 }
             }
             catch (Exception)
@@ -396,6 +402,7 @@ namespace FlashBios.PageFunctions
             SaveCurrentBiosProc(out btRtn);
             if (btRtn != 0)
             {
+                DisableH2RamRegistry();
                 return;
             }
 
@@ -406,6 +413,7 @@ namespace FlashBios.PageFunctions
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
                 CustomMessageBox.Show(m_szError, szErrMessage, CustomMessageBoxButton.OK);
                 m_backgroundWorker.CancelAsync();
+                DisableH2RamRegistry();
                 return;
             }
             m_bIsFinishProcess = true;
@@ -426,6 +434,7 @@ namespace FlashBios.PageFunctions
             SaveCurrentBiosProc(out btRtn);
             if (btRtn != 0)
             {
+                DisableH2RamRegistry();
                 return;
             }
 
@@ -436,6 +445,7 @@ namespace FlashBios.PageFunctions
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
                 CustomMessageBox.Show(m_szError, szErrMessage, CustomMessageBoxButton.OK);
                 m_backgroundWorker.CancelAsync();
+                DisableH2RamRegistry();
                 return;
             }
             m_bIsFinishProcess = true;
@@ -459,14 +469,16 @@ namespace FlashBios.PageFunctions
             SaveCurrentBiosProc(out btRtn);
             if (btRtn != 0)
             {
+                DisableH2RamRegistry();
                 return;
             }
 
             GetCurrentPath(out szCurrentPath);
             szNewBinPath = szCurrentPath + FB_FLASH_BIOS_TEMP_BIN;
-		    // A missing temporary image ends the job silently, so polling never sees it finish.
+		    // A missing temporary image ends the job silently, and polling stops with it.
 		    if (File.Exists(szNewBinPath) == false) 
 		    {
+			    DisableH2RamRegistry();
 			    return;
 		    }
 
@@ -476,6 +488,7 @@ namespace FlashBios.PageFunctions
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
                 CustomMessageBox.Show(m_szError, szErrMessage, CustomMessageBoxButton.OK);
                 m_backgroundWorker.CancelAsync();
+                DisableH2RamRegistry();
                 return;
             }
             m_bIsFinishProcess = true;
@@ -496,6 +509,7 @@ namespace FlashBios.PageFunctions
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
                 CustomMessageBox.Show(m_szError, szErrMessage, CustomMessageBoxButton.OK);
                 m_backgroundWorker.CancelAsync();
+                DisableH2RamRegistry();
                 return;
             }
             m_bIsFinishProcess = true;
@@ -529,6 +543,7 @@ namespace FlashBios.PageFunctions
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
                 CustomMessageBox.Show(m_szError, szErrMessage, CustomMessageBoxButton.OK);
                 m_backgroundWorker.CancelAsync();
+                DisableH2RamRegistry();
                 return;
             }
             m_bIsFinishProcess = true;
@@ -561,6 +576,7 @@ namespace FlashBios.PageFunctions
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
                 CustomMessageBox.Show(m_szError, szErrMessage, CustomMessageBoxButton.OK);
                 m_backgroundWorker.CancelAsync();
+                DisableH2RamRegistry();
                 return;
             }
 
@@ -579,6 +595,7 @@ namespace FlashBios.PageFunctions
                 GetChangeLogoErrorCode(btRtn, out szErrMessage);
                 CustomMessageBox.Show(m_szError, szErrMessage, CustomMessageBoxButton.OK);
                 m_backgroundWorker.CancelAsync();
+                DisableH2RamRegistry();
                 return;
             }
 
@@ -600,8 +617,12 @@ namespace FlashBios.PageFunctions
             {
                 GetChangeLogoErrorCode(2, out szErrMessage);
                 CustomMessageBox.Show(m_szError, szErrMessage, CustomMessageBoxButton.OK);
-                File.Delete(szTempBiosLogoPath);
+                foreach (string f in files)
+                {
+                    File.Delete(f);
+                }
                 m_backgroundWorker.CancelAsync();
+                DisableH2RamRegistry();
                 return;
             }
 

@@ -93,7 +93,7 @@ namespace FlashBios.PageFunctions
         private void btnNextButton_Click(object sender, RoutedEventArgs e)
         {
             // Boards of the 9 series go to the warning page first. Others go straight to
-            // FaceWizardFrame with the path from the text box.
+            // FaceWizardFrame. Both get the path from the text box.
             if (!Is9SeriesMotherBoard())
             {
                 FaceWizardFrame FaceFrame = new FaceWizardFrame(m_iMainIndex, m_szPicPath, _txtboxPathSetting.Text);
@@ -101,7 +101,7 @@ namespace FlashBios.PageFunctions
             }
             else
             {
-                    WarnMsgFrame WarnFrame = new WarnMsgFrame(m_iMainIndex, true, m_szPicPath, m_szBiosPath);
+                    WarnMsgFrame WarnFrame = new WarnMsgFrame(m_iMainIndex, true, m_szPicPath, _txtboxPathSetting.Text);
                     NavigationService.Navigate(WarnFrame);
             
             }

@@ -74,6 +74,11 @@ namespace FlashBios.PageFunctions
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             _listboxSelect.ItemsSource = LoadListBoxServerData();
+            // Loaded runs again when the page is navigated back to, so the server stage is set
+            // again with the list.
+            _btnBackSetting.IsEnabled = false;
+            bIsFirstTime = true;
+            DecideDisplaySecondScreenText();
         }
         private void Window_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -137,6 +142,7 @@ namespace FlashBios.PageFunctions
                 {
                     modelVerInfo = null;
                     szModel = string.Empty; 
+                    return;
                 }
             }
             catch (Exception ex)

@@ -120,12 +120,12 @@ namespace picker
                 if (defaultPath != value)
                 {
                     string tPath = value;
-                    // A trailing backslash is removed, so "D:\Data\" is stored as "D:\Data". The
-                    // value must not be null.
+                    // A trailing backslash is removed, so "D:\Data\" is stored as "D:\Data", but a
+                    // drive root such as "D:\" keeps it. The value must not be null.
                     int pos = tPath.LastIndexOf('\\');
                     if (pos != -1)
                     {
-                        if (pos == tPath.Length - 1) tPath = tPath.Remove(pos);
+                        if (pos == tPath.Length - 1 && pos > 2) tPath = tPath.Remove(pos);
                     }
                     defaultPath = tPath;
                 }
@@ -382,9 +382,9 @@ namespace picker
                     {
                         case 3076:
                         case 5124:
-                        case 4100:
                         case 1028:
                             return "cht";
+                        case 4100:
                         case 2052:
                             return "chs";
                         default:
@@ -443,6 +443,8 @@ namespace picker
                 ManagementEventWatcher watcher = new ManagementEventWatcher(query);
                 watcher.EventArrived += new EventArrivedEventHandler(ColorChangedHandleEvent);
                 watcher.Start();
+                // Stopped and released when the window closes, so no event reaches a closed window.
+                this.Closed += (s, a) => { watcher.Stop(); watcher.Dispose(); };
             }
             catch (Exception e)
             {
@@ -462,6 +464,8 @@ namespace picker
                 ManagementEventWatcher watcher = new ManagementEventWatcher(query);
                 watcher.EventArrived += new EventArrivedEventHandler(LangChangedHandleEvent);
                 watcher.Start();
+                // Stopped and released when the window closes, so no event reaches a closed window.
+                this.Closed += (s, a) => { watcher.Stop(); watcher.Dispose(); };
             }
             catch (Exception e)
             {
@@ -481,6 +485,8 @@ namespace picker
                 ManagementEventWatcher watcher = new ManagementEventWatcher(query);
                 watcher.EventArrived += new EventArrivedEventHandler(bgColorChangedHandleEvent);
                 watcher.Start();
+                // Stopped and released when the window closes, so no event reaches a closed window.
+                this.Closed += (s, a) => { watcher.Stop(); watcher.Dispose(); };
             }
             catch (Exception e)
             {
@@ -649,6 +655,8 @@ namespace picker
             {
                 case "img_Close":
                     tImg_NeverMind.Source = new BitmapImage(new Uri("pack://application:,,,/picker;component/Images/close_nor.png", UriKind.Absolute));
+                    // A press that leaves the image no longer closes the dialog on a later release.
+                    bClosePressed = false;
                     break;
             }
         }

@@ -392,6 +392,8 @@ namespace picker
             {
                 case "img_Close":
                     imgSender.Source = new BitmapImage(new Uri("pack://application:,,,/picker;component/Images/close_nor.png", UriKind.Absolute));
+                    // A press that leaves the image no longer closes the window on a later release.
+                    bClosePressed = false;
                     break;
                 default:
                     break;
@@ -472,6 +474,8 @@ namespace picker
 
                 // Start listening for events
                 watcher.Start();
+                // Stopped and released when the window closes, so no event reaches a closed window.
+                this.Closed += (s, a) => { watcher.Stop(); watcher.Dispose(); };
 
             }
             catch (Exception ex)
@@ -494,6 +498,8 @@ namespace picker
 
                 // Start listening for events
                 watcher.Start();
+                // Stopped and released when the window closes, so no event reaches a closed window.
+                this.Closed += (s, a) => { watcher.Stop(); watcher.Dispose(); };
 
             }
             catch (Exception ex)
@@ -516,6 +522,8 @@ namespace picker
 
                 // Start listening for events
                 watcher.Start();
+                // Stopped and released when the window closes, so no event reaches a closed window.
+                this.Closed += (s, a) => { watcher.Stop(); watcher.Dispose(); };
             }
             catch (Exception ex)
             {

@@ -69,6 +69,12 @@ namespace picker
         uint uFlags
         );
 
+        /// <summary>
+        /// Frees the icon handle that SHGetFileInfo allocates for SHGFI_ICON.
+        /// </summary>
+        [DllImport("user32.dll")]
+        public static extern bool DestroyIcon(IntPtr hIcon);
+
         public sdFILEINFO()
         {
             Name = "";
@@ -109,7 +115,8 @@ namespace picker
                     SHGetFileInfo(FullName, 0, ref shinfo, (uint)Marshal.SizeOf(shinfo), SHGFI_ICON);
 
                     Icon ic = Icon.FromHandle(shinfo.hIcon);
-                    Bitmap bitmap = ic.ToBitmap();
+                    using Bitmap bitmap = ic.ToBitmap();
+                    DestroyIcon(shinfo.hIcon);
 
                     MemoryStream ms = new MemoryStream();
                     bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);

@@ -60,11 +60,11 @@ namespace Norrano.WinRegistry
                         {
                                 // The base key is opened again on each call, so a change to View
                                 // takes effect on the next call.
-                                RegistryKey rootRegKey = RegistryKey.OpenBaseKey(hKey, View);
+                                using RegistryKey rootRegKey = RegistryKey.OpenBaseKey(hKey, View);
 
                                 // OpenSubKey opens read-only and returns null for a missing key,
                                 // so a missing key counts as "not found" and does not throw.
-                                RegistryKey subRegKey = rootRegKey.OpenSubKey(subKey);
+                                using RegistryKey subRegKey = rootRegKey.OpenSubKey(subKey);
 
                                 if ( subRegKey == null )
                                 {
@@ -111,10 +111,10 @@ namespace Norrano.WinRegistry
 
                         try
                         {
-                                RegistryKey
+                                using RegistryKey
                                     rootRegKey = RegistryKey.OpenBaseKey(hKey, View);
 
-                                RegistryKey
+                                using RegistryKey
                                     subRegKey = rootRegKey.OpenSubKey(subKey);
 
                                 // A key that exists but cannot be opened for reading throws rather
@@ -150,10 +150,15 @@ namespace Norrano.WinRegistry
                                 RegistryKey
                                     rootRegKey = RegistryKey.OpenBaseKey(hKey, View);
 
-                                // CreateSubKey opens the key writable and creates it if absent, so
-                                // a missing key is left behind empty. DeleteValue throws
-                                // ArgumentException when the value is not there.
-                                RegistryKey subRegKey = rootRegKey.CreateSubKey(subKey);
+                                // The key is opened writable but not created, so a missing key
+                                // is left alone. DeleteValue throws ArgumentException when the
+                                // value is not there.
+                                RegistryKey subRegKey = rootRegKey.OpenSubKey(subKey, true);
+
+                                if ( subRegKey == null )
+                                {
+                                        return;
+                                }
 
                                 subRegKey.DeleteValue(valueName);
                         }
@@ -235,10 +240,10 @@ namespace Norrano.WinRegistry
 
                         try
                         {
-                                RegistryKey
+                                using RegistryKey
                                     rootRegKey = RegistryKey.OpenBaseKey(hKey, View);
 
-                                RegistryKey
+                                using RegistryKey
                                     subRegKey = rootRegKey.OpenSubKey(subKey);
 
                                 if ( subRegKey == null )
@@ -299,12 +304,12 @@ namespace Norrano.WinRegistry
 
                         try
                         {
-                                RegistryKey
+                                using RegistryKey
                                     rootRegKey = RegistryKey.OpenBaseKey(hKey, View);
 
                                 // Any missing keys along the path are created, so writing to a new
                                 // path builds the whole chain.
-                                RegistryKey
+                                using RegistryKey
                                     subRegKey = rootRegKey.CreateSubKey(subKey);
 
                                 subRegKey.SetValue(valueName, valueText, RegistryValueKind.String);
@@ -337,10 +342,10 @@ namespace Norrano.WinRegistry
 
                         try
                         {
-                                RegistryKey
+                                using RegistryKey
                                     rootRegKey = RegistryKey.OpenBaseKey(hKey, View);
 
-                                RegistryKey
+                                using RegistryKey
                                     subRegKey = rootRegKey.OpenSubKey(subKey);
 
                                 if ( subRegKey == null )
@@ -372,10 +377,10 @@ namespace Norrano.WinRegistry
                                 }
 
                                 // The value goes through its text form. A DWORD with the high bit
-                                // set comes back as a negative int (0xFFFFFFFF reads as -1), and
-                                // UInt32.Parse then throws OverflowException. Non-numeric text
+                                // set comes back as a negative int (0xFFFFFFFF reads as -1), so it
+                                // is parsed as a long and its low 32 bits kept. Non-numeric text
                                 // throws FormatException.
-                                pDwordValue = UInt32.Parse(subRegKey.GetValue(valueName, 0).ToString());
+                                pDwordValue = unchecked((uint)Int64.Parse(subRegKey.GetValue(valueName, 0).ToString()));
                         }
                         catch ( Exception ex )
                         {
@@ -401,15 +406,16 @@ namespace Norrano.WinRegistry
 
                         try
                         {
-                                RegistryKey
+                                using RegistryKey
                                     rootRegKey = RegistryKey.OpenBaseKey(hKey, View);
 
-                                RegistryKey
+                                using RegistryKey
                                     subRegKey = rootRegKey.CreateSubKey(subKey);
 
                                 // Stored as REG_DWORD, so ReadDwordValue reads it back as a
-                                // number.
-                                subRegKey.SetValue(valueName, dwordValue, RegistryValueKind.DWord);
+                                // number. REG_DWORD data is passed as an int, so values above
+                                // Int32.MaxValue keep their bits.
+                                subRegKey.SetValue(valueName, unchecked((int)dwordValue), RegistryValueKind.DWord);
                         }
                         catch ( Exception ex )
                         {

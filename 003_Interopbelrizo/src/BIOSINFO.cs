@@ -12,17 +12,17 @@ namespace Interop.belrizo
 		/// ByValTStr stores an inline char array whose size includes the terminator, so at most 8
 		/// characters fit here.
 		/// </summary>
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 9)]
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = BI.BI_MAX_PART_NUMBER)]
 		public string BiosPartnumber;
 
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = BI.BI_MAX_MODAL_NAME)]
 		public string BiosModalname;
 
 		/// <summary>
 		/// A size of 1 leaves room only for the terminator, so this string always marshals back
 		/// empty.
 		/// </summary>
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 1)]
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = BI.BI_MAX_SMI_FLAG)]
 		public string BiosSmiFlag;
 	}
 }

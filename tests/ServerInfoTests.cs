@@ -45,7 +45,7 @@ namespace fblib.Tests
             Assert.Equal("Test Board A", model);
             Assert.Equal(new[] { "F1 2026/01/05", "F2 2026/06/20" }, versions);
 
-            si.DlownloadBiosFromInternet(Board.PartNumber, 1);
+            si.DownloadBiosFromInternet(Board.PartNumber, 1);
             Assert.Equal(File.ReadAllBytes(Path.Combine(Served(), "tb123456.1")), File.ReadAllBytes(downloaded));
         }
 
@@ -63,7 +63,7 @@ namespace fblib.Tests
             si.GetModelInfo("XX000000", out string model, out List<string> versions);
             Assert.Equal("", model);
             Assert.Null(versions);
-            Assert.Throws<WebException>(() => si.DlownloadBiosFromInternet(Board.PartNumber, 7));
+            Assert.Throws<WebException>(() => si.DownloadBiosFromInternet(Board.PartNumber, 7));
 
             Assert.Throws<WebException>(() => si.ConnectServer(1));
         }

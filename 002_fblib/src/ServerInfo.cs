@@ -12,9 +12,9 @@ namespace fblib
     {
         const int MAX_PATH = 255;
         static string m_szAddress = String.Empty;  
-        static string m_sbDirectory = String.Empty;
-        static string m_sbUserName = String.Empty;  
-        static string m_sbPassword = String.Empty; 
+        static string m_szDirectory = String.Empty;
+        static string m_szUserName = String.Empty;  
+        static string m_szPassword = String.Empty; 
 
         const string FB_CONFIG_INI_FILE = "config.ini";
         const string FB_BIOS_INI_FILE = "bios.ini";
@@ -43,7 +43,7 @@ namespace fblib
 
             try
             {
-                ConnectFptServer(iServerSiteIndex);
+                ConnectFtpServer(iServerSiteIndex);
             }
             catch (Exception)
             {
@@ -59,7 +59,7 @@ namespace fblib
             return;
         }
 
-        public void DlownloadBiosFromInternet(string szPartNumber, int iServerSiteIndex)
+        public void DownloadBiosFromInternet(string szPartNumber, int iServerSiteIndex)
         {
             RetrieveBiosFromInternet(szPartNumber, iServerSiteIndex);
 
@@ -68,11 +68,7 @@ namespace fblib
 
         private void GetCurrentPath(out string currPath)
         {
-            string szCurrPath = String.Empty;
-
-            szCurrPath = System.AppDomain.CurrentDomain.BaseDirectory.ToString();  // 获取当前可执行文件所在路径
-
-            currPath = szCurrPath;
+            currPath = System.AppDomain.CurrentDomain.BaseDirectory;  // 获取当前可执行文件所在路径
         }
 
         private void GetServerInfoFromConfigIni(out List<string> szServerInfo, out int iDefault)
@@ -128,14 +124,14 @@ namespace fblib
 
             GetCurrentPath(out szPath);
 
-            if (String.IsNullOrEmpty(m_szAddress) || String.IsNullOrEmpty(m_sbDirectory))
+            if (String.IsNullOrEmpty(m_szAddress) || String.IsNullOrEmpty(m_szDirectory))
             {
                 return;
             }
 
             szDownloadFileName = szPartNumber.ToLower() + "." + iServerSiteIndex.ToString();
 
-            szUriConnection = "ftp://" + m_szAddress + m_sbDirectory + "//" + szDownloadFileName;
+            szUriConnection = "ftp://" + m_szAddress + m_szDirectory + "//" + szDownloadFileName;
 
             Uri ftpUri = new Uri(szUriConnection);
             if (ftpUri.Scheme != Uri.UriSchemeFtp)
@@ -143,7 +139,7 @@ namespace fblib
 
             FtpWebRequest reqFTP = (FtpWebRequest)FtpWebRequest.Create(szUriConnection);
             reqFTP.Method = WebRequestMethods.Ftp.DownloadFile;
-            reqFTP.Credentials = new NetworkCredential(m_sbUserName, m_sbPassword);
+            reqFTP.Credentials = new NetworkCredential(m_szUserName, m_szPassword);
             reqFTP.KeepAlive = true;
             reqFTP.UseBinary = true;
             reqFTP.Proxy = null;
@@ -155,7 +151,7 @@ namespace fblib
                 using Stream respStream = respFTP.GetResponseStream();
 
                 using var fs = new FileStream(szPath + szDownloadFileName, FileMode.Create);
-                int bs = (int)2048;
+                int bs = 2048;
                 byte[] buffer = new byte[bs];
                 int readCount = respStream.Read(buffer, 0, bs);
                 while (readCount > 0)
@@ -173,7 +169,7 @@ namespace fblib
             }
         }
 
-        private void ConnectFptServer(int iServerSiteIndex)
+        private void ConnectFtpServer(int iServerSiteIndex)
         {
             string szLocalPath = String.Empty;
             string szFilePath = String.Empty;
@@ -198,10 +194,10 @@ namespace fblib
 
             //create the ftp connect
             m_szAddress = sbAddress.ToString();
-            m_sbDirectory = sbDirectory.ToString();
-            m_sbUserName = sbUserName.ToString();
-            m_sbPassword = sbPassword.ToString();
-            string szUriConnection = "ftp://" + sbAddress.ToString() + sbDirectory.ToString() + "//" + "bios.ini";
+            m_szDirectory = sbDirectory.ToString();
+            m_szUserName = sbUserName.ToString();
+            m_szPassword = sbPassword.ToString();
+            string szUriConnection = "ftp://" + sbAddress.ToString() + sbDirectory.ToString() + "//" + FB_BIOS_INI_FILE;
             Uri ftpUri = new Uri(szUriConnection);
             if (ftpUri.Scheme != Uri.UriSchemeFtp)
                 return;
@@ -219,7 +215,7 @@ namespace fblib
                 using Stream respStream = respFTP.GetResponseStream();
 
                 using var fs = new FileStream(szLocalPath + FB_BIOS_INI_FILE, FileMode.Create);
-                int bs = (int)2048;
+                int bs = 2048;
                 byte[] buffer = new byte[bs];
                 int readCount = respStream.Read(buffer, 0, bs);
                 while (readCount > 0)

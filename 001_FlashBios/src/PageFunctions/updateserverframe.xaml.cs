@@ -201,7 +201,7 @@ namespace FlashBios.PageFunctions
                 // In this stage the selected index is the version index. The local file path is
                 // rebuilt from the part number and that same index, so both calls must get the
                 // same pair.
-                m_ServerInfo.DlownloadBiosFromInternet(szBiosPartNumber, _listboxSelect.SelectedIndex);
+                m_ServerInfo.DownloadBiosFromInternet(szBiosPartNumber, _listboxSelect.SelectedIndex);
                 GetInternetBIOSFilePath(szBiosPartNumber, _listboxSelect.SelectedIndex);
                 // On 9-series boards the settings frame is skipped, and the warning page opens
                 // with the skip flag set to true, so it writes no logo.

@@ -38,20 +38,12 @@ namespace fblib
 
         public byte SaveBios(int mode, string szFilePath)
         {
-            byte bControl = 0;
-
-            bControl = SaveCurrentBios(mode, szFilePath);
-
-            return bControl;
+            return SaveCurrentBios(mode, szFilePath);
         }
 
         public byte FlashBios(int mode, string szFilePath)
         {
-            byte bControl = 0;
-
-            bControl = FlashCurrentBios(mode, szFilePath);
-
-            return bControl;
+            return FlashCurrentBios(mode, szFilePath);
         }
 
         public void GetProgressStatus(ref int iAction, ref int iProgress, ref int iFlag)
@@ -62,21 +54,18 @@ namespace fblib
 
         public Boolean GetIs9SeriesMotherBoard()
         {
-            Boolean IsSNT9xx = false;
-            IsSNT9xx = Is9SeriesMB();
-
-            return IsSNT9xx;
+            return Is9SeriesMB();
         }
 
         private void RetrieveFlashInfo(out string szFlashType, out string szFlashSize)
         {
-            uint uFlashType = 0;
-            string szType = String.Empty;
+            uint uFlashSize = 0;
+            string szSize = String.Empty;
             StringBuilder sbFlashModalName = new StringBuilder("", 80);
 
             try
             {
-                NativeFlashBios.Get_Flash_InfoEx(sbFlashModalName, ref uFlashType);
+                NativeFlashBios.Get_Flash_InfoEx(sbFlashModalName, ref uFlashSize);
             }
             catch (Exception e)
             {
@@ -84,39 +73,39 @@ namespace fblib
                 throw;
             }
 
-            switch (uFlashType)
+            switch (uFlashSize)
             {
                 case 0x100000:
-                    szType = "8M bits";
+                    szSize = "8M bits";
                     break;
                 case 0x200000:
-                    szType = "16M bits";
+                    szSize = "16M bits";
                     break;
                 case 0x800000:
-                    szType = "64M bits";
+                    szSize = "64M bits";
                     break;
                 case 0x80000:
-                    szType = "4M bits";
+                    szSize = "4M bits";
                     break;
                 case 0x60000:
-                    szType = "3M bits";
+                    szSize = "3M bits";
                     break;
                 case 0x40000:
-                    szType = "2M bits";
+                    szSize = "2M bits";
                     break;
                 case 0x400000:
-                    szType = "32M bits";
+                    szSize = "32M bits";
                     break;
                 case 0x1000000:
-                    szType = "128M bits";
+                    szSize = "128M bits";
                     break;
                 default:
-                    szType = "Unknown";
+                    szSize = "Unknown";
                     break;
             }
 
             szFlashType = sbFlashModalName.ToString();
-            szFlashSize = szType;
+            szFlashSize = szSize;
 
             return;
         }
@@ -222,14 +211,14 @@ namespace fblib
 
         private Boolean Is9SeriesMB()
         {
-            ulong ulace = 0;
+            ulong ulAddress = 0;
             const uint CSM_BASE_ADDR_SNT = 0x80000000;
             Boolean IsSNT9xx = false;
 
-            ulace = CSM_BASE_ADDR_SNT;
-            ulace |= 0xF800; //NVM_BASE_ADDR_SNT;
+            ulAddress = CSM_BASE_ADDR_SNT;
+            ulAddress |= 0xF800; //NVM_BASE_ADDR_SNT;
 
-            NativeYccMethods.gb_outpd(0x0CF8, ulace);
+            NativeYccMethods.gb_outpd(0x0CF8, ulAddress);
 
             // Vendor and device ID of the LPC bridge: Intel (8086h) with a 9-series device ID,
             // 8CC0h to 8CCFh.

@@ -34,20 +34,12 @@ namespace fblib
 
         public int SaveLogo(string szRomFilePath, string picFilePath, string szTempFilePath)
         {
-            int iRetVal = 0;
-
-            iRetVal = SaveLogoToBiosFile(szRomFilePath, picFilePath, szTempFilePath);
-
-            return iRetVal;
+            return SaveLogoToBiosFile(szRomFilePath, picFilePath, szTempFilePath);
         }
 
         public int ExtractLogo(string szRomFilePath, string picFilePath)
         {
-            int iRetVal = 0;
-
-            iRetVal = ExtractLogoToFile(szRomFilePath, picFilePath);
-
-            return iRetVal;
+            return ExtractLogoToFile(szRomFilePath, picFilePath);
         }
 
         private int SaveLogoToBiosFile(string szRomFilePath, string picFilePath, string szTempFilePath)
@@ -108,19 +100,14 @@ namespace fblib
 
         private void GetCurrentPath(out string currPath)
         {
-            string szCurrPath = String.Empty;
-
-            szCurrPath = System.AppDomain.CurrentDomain.BaseDirectory.ToString();  // 获取当前可执行文件所在路径
-
-            currPath = szCurrPath;
+            currPath = System.AppDomain.CurrentDomain.BaseDirectory;  // 获取当前可执行文件所在路径
         }
 
         private void DisplayChangeLogoError(int dwErrCode)
         { 
             string szDisplay = String.Empty;
-            int dwErrorCode = dwErrCode;
 
-            switch (dwErrorCode)
+            switch (dwErrCode)
             {
                 case 1:
                     break;

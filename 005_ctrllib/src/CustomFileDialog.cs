@@ -43,7 +43,7 @@ namespace ctrllib
             picker.filePicker dialog = new picker.filePicker();
             dialog.Owner = m_owner;
             dialog.Title = Title;
-            dialog.SeletMode = SelectionMode.Single;
+            dialog.SelectMode = SelectionMode.Single;
             string[] patterns = (Filter ?? string.Empty).Split('|', ';').Select(p => p.Trim()).Where(p => p.Length > 0).ToArray();
             if (patterns.Length > 0)
             {

@@ -412,7 +412,7 @@ namespace FlashBios.Features
             List<string> nameItems = null;
             String home = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-            fPicker.SeletMode = System.Windows.Controls.SelectionMode.Single;
+            fPicker.SelectMode = System.Windows.Controls.SelectionMode.Single;
             fPicker.DefaultPath = home;
             fPicker.FileFilter = "*.*|*.jpg|*.bmp|*.gif";
 

@@ -177,7 +177,7 @@ namespace FlashBios.Features
             string startPath =
                 Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 
-            filePicker.SeletMode = SelectionMode.Single;
+            filePicker.SelectMode = SelectionMode.Single;
             filePicker.DefaultPath = startPath;
             filePicker.FileFilter = "*.*|*.bin|*.rom|*.dat";
 

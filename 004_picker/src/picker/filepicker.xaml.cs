@@ -182,7 +182,7 @@ namespace picker
             }
         }
 
-        public SelectionMode SeletMode
+        public SelectionMode SelectMode
         {
             get { return _selectionMode; }
             set
@@ -190,7 +190,7 @@ namespace picker
                 if (_selectionMode != value)
                 {
                     _selectionMode = value;
-                    OnPropertyChanged("SeletMode");
+                    OnPropertyChanged("SelectMode");
                 }
             }
         }
@@ -209,7 +209,7 @@ namespace picker
             mntBgColorChange();
             // Selected is a routed event that bubbles, so one handler on the TreeView sees
             // selections at every depth.
-            this.treeV1.AddHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler(this.TreV1SelectEventHander));
+            this.treeV1.AddHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler(this.TreV1SelectEventHandler));
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -243,7 +243,7 @@ namespace picker
                 // The text after the last '|' is the final entry.
                 FileFilterArry.Add(fileFilter.Substring(pos));
             }
-            FileFilterItems = FileFilterArry.ToList();
+            FileFilterItems = FileFilterArry;
             // Selecting the first entry raises cmbx_FilesType_SelectionChanged, which recomputes
             // extFilter from that entry and turns "*.*" back into the match-all value.
             cmbx_FilesType.SelectedIndex = 0;
@@ -258,22 +258,22 @@ namespace picker
                 // The drive is found by its first two characters, e.g. "D:" from "D:\Data\Logs",
                 // matched case-sensitively against each drive item's Tag, whose text is the drive
                 // name such as "D:\".
-                string tDriverLetter = defaultPath.Substring(0, 2);
+                string tDriveLetter = defaultPath.Substring(0, 2);
                 for (int i = 0; i < tri_Desktop.Items.Count; i++)
                 {
-                    string driverName = "";
+                    string driveName = "";
                     TreeViewItem curItem = tri_Desktop.Items[i] as TreeViewItem;
                     if (curItem != null)
                     {
-                        driverName = curItem.Tag.ToString();
-                        if (driverName.Contains(tDriverLetter))
+                        driveName = curItem.Tag.ToString();
+                        if (driveName.Contains(tDriveLetter))
                         {
                             // Expanding raises item_Expanded at once, which fills this drive's
-                            // folders, so OpnTreePath below has children to search.
+                            // folders, so OpenTreePath below has children to search.
                             curItem.IsExpanded = true;
                             // Start index 3 skips the "D:\" root. For "D:\Data\Logs" the first
                             // segment is "Data" (3..7), then "Logs" is expanded and selected.
-                            OpnTreePath(curItem, defaultPath, 3);
+                            OpenTreePath(curItem, defaultPath, 3);
                             break;
                         }
                     }
@@ -288,13 +288,11 @@ namespace picker
         public List<string> GetSelectedItems()
         {
             List<string> pathArray = new List<string>();
-            string filename;
             foreach (sdFILEINFO item in lstv_fileView.SelectedItems)
             {
-                filename = item.FullName;
-                pathArray.Add(filename);
+                pathArray.Add(item.FullName);
             }
-            return pathArray.ToList();
+            return pathArray;
         }
 
         private void RegGetValue(string vName)
@@ -373,9 +371,9 @@ namespace picker
         /// </summary>
         public string GetDefaultLangId()
         {
-            CultureInfo CultureInfo = System.Globalization.CultureInfo.CurrentCulture;
-            int lcidUI = System.Globalization.CultureInfo.CurrentUICulture.LCID;
-            switch (CultureInfo.ThreeLetterISOLanguageName)
+            CultureInfo ci = CultureInfo.CurrentCulture;
+            int lcidUI = CultureInfo.CurrentUICulture.LCID;
+            switch (ci.ThreeLetterISOLanguageName)
             {
                 case "zho":
                     switch (lcidUI)
@@ -579,10 +577,10 @@ namespace picker
         {
             string tItemName = "";
             string parentName = "";
-            TreeViewItem tPrentItem = vItem.Parent as TreeViewItem;
+            TreeViewItem tParentItem = vItem.Parent as TreeViewItem;
             // tri_Desktop's parent is the TreeView, so the walk stops there.
-            if (tPrentItem == null) return;
-            parentName = tPrentItem.Header.ToString();
+            if (tParentItem == null) return;
+            parentName = tParentItem.Header.ToString();
             // Only drive headers contain ":\". Reaching one ends the walk after prefixing its
             // first three characters.
             if (parentName.Contains(":\\"))
@@ -600,7 +598,7 @@ namespace picker
                 // Drive headers already end in '\', so no separator is added after them.
                 if (!tItemName.Contains(":\\")) TrePath = TrePath.Insert(0, "\\");
                 FullPath = TrePath;
-                if (!tItemName.Contains(":\\")) GetTreePath(tPrentItem, ref TrePath, ref FullPath);
+                if (!tItemName.Contains(":\\")) GetTreePath(tParentItem, ref TrePath, ref FullPath);
             }
         }
 
@@ -632,29 +630,29 @@ namespace picker
 
         private void img_Close_MouseEnter(object sender, MouseEventArgs e)
         {
-            Image tImg_NeverMind = sender as Image;
-            if (tImg_NeverMind == null) return;
+            Image tImg = sender as Image;
+            if (tImg == null) return;
             this.Cursor = Cursors.Hand;
             Uri onImg;
 
-            switch (tImg_NeverMind.Name)
+            switch (tImg.Name)
             {
                 case "img_Close":
                     onImg = new Uri("pack://application:,,,/picker;component/Images/close_on.png", UriKind.Absolute);
-                    tImg_NeverMind.Source = new BitmapImage(onImg);
+                    tImg.Source = new BitmapImage(onImg);
                     break;
             }
         }
 
         private void img_Close_MouseLeave(object sender, MouseEventArgs e)
         {
-            Image tImg_NeverMind = sender as Image;
-            if (tImg_NeverMind == null) return;
+            Image tImg = sender as Image;
+            if (tImg == null) return;
             this.Cursor = Cursors.Arrow;
-            switch (tImg_NeverMind.Name)
+            switch (tImg.Name)
             {
                 case "img_Close":
-                    tImg_NeverMind.Source = new BitmapImage(new Uri("pack://application:,,,/picker;component/Images/close_nor.png", UriKind.Absolute));
+                    tImg.Source = new BitmapImage(new Uri("pack://application:,,,/picker;component/Images/close_nor.png", UriKind.Absolute));
                     // A press that leaves the image no longer closes the dialog on a later release.
                     bClosePressed = false;
                     break;
@@ -663,12 +661,12 @@ namespace picker
 
         private void img_Close_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Image tImg_NeverMind = sender as Image;
-            if (tImg_NeverMind == null) return;
-            switch (tImg_NeverMind.Name)
+            Image tImg = sender as Image;
+            if (tImg == null) return;
+            switch (tImg.Name)
             {
                 case "img_Close":
-                    tImg_NeverMind.Source = new BitmapImage(new Uri("pack://application:,,,/picker;component/Images/close_dwn.png", UriKind.Absolute));
+                    tImg.Source = new BitmapImage(new Uri("pack://application:,,,/picker;component/Images/close_dwn.png", UriKind.Absolute));
                     bClosePressed = true;
                     break;
             }
@@ -680,9 +678,9 @@ namespace picker
 
         private void img_Close_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Image tImg_NeverMind = sender as Image;
-            if (tImg_NeverMind == null) return;
-            switch (tImg_NeverMind.Name)
+            Image tImg = sender as Image;
+            if (tImg == null) return;
+            switch (tImg.Name)
             {
                 case "img_Close":
                     // The dialog closes only when the press also started on the image.
@@ -691,11 +689,11 @@ namespace picker
             }
         }
 
-        private void TreV1SelectEventHander(object sender, RoutedEventArgs e)
+        private void TreV1SelectEventHandler(object sender, RoutedEventArgs e)
         {
             TreeViewItem tSelItem = e.OriginalSource as TreeViewItem;
             DependencyObject tParentItem = tSelItem.Parent;
-            string driverName = tSelItem.Header.ToString();
+            string driveName = tSelItem.Header.ToString();
             // Remove(0) clears both strings before the path is rebuilt. Selecting Desktop leaves
             // TreePath empty, and the list is cleared.
             if (treCurrentPath.Length != 0) treCurrentPath = treCurrentPath.Remove(0);
@@ -742,7 +740,7 @@ namespace picker
 
                 foreach (DirectoryInfo directory in directories)
                 {
-                    // Hidden and system folders are left out, so OpnTreePath cannot open a path
+                    // Hidden and system folders are left out, so OpenTreePath cannot open a path
                     // that passes through one.
                     bool isHiddenDirectory = (directory.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden;
                     bool isSystemDirectory = (directory.Attributes & FileAttributes.System) == FileAttributes.System;
@@ -780,25 +778,25 @@ namespace picker
         /// Headers are compared case-sensitively, one path segment at a time. If a segment is not
         /// found, the walk stops and the deepest match stays expanded.
         /// </summary>
-        private void OpnTreePath(TreeViewItem treVItn, string path, int nStart)
+        private void OpenTreePath(TreeViewItem treVItem, string path, int nStart)
         {
             int nPos = 0;
             int x = 0;
             string tPathName = "";
             string tSubheader = "";
-            TreeViewItem curItem = treVItn;
+            TreeViewItem curItem = treVItem;
             nPos = path.IndexOf('\\', nStart);
             if (nPos != -1)
             {
                 tPathName = path.Substring(nStart, nPos - nStart);
-                for (x = 0; x < treVItn.Items.Count; x++)
+                for (x = 0; x < treVItem.Items.Count; x++)
                 {
-                    TreeViewItem subItem = treVItn.Items[x] as TreeViewItem;
+                    TreeViewItem subItem = treVItem.Items[x] as TreeViewItem;
                     tSubheader = subItem.Header.ToString();
                     if (tSubheader == tPathName)
                     {
                         subItem.IsExpanded = true;
-                        OpnTreePath(subItem, path, nPos + 1);
+                        OpenTreePath(subItem, path, nPos + 1);
                         break;
                     }
                 }
@@ -806,14 +804,14 @@ namespace picker
             else
             {
                 tPathName = path.Substring(nStart);
-                for (x = 0; x < treVItn.Items.Count; x++)
+                for (x = 0; x < treVItem.Items.Count; x++)
                 {
-                    TreeViewItem subItem = treVItn.Items[x] as TreeViewItem;
+                    TreeViewItem subItem = treVItem.Items[x] as TreeViewItem;
                     tSubheader = subItem.Header.ToString();
                     if (tSubheader == tPathName)
                     {
                         subItem.IsExpanded = true;
-                        // Selecting the last segment raises TreV1SelectEventHander, which fills
+                        // Selecting the last segment raises TreV1SelectEventHandler, which fills
                         // the file list for that folder.
                         subItem.IsSelected = true;
                         break;
@@ -836,9 +834,9 @@ namespace picker
 
         private void cmbx_FilesType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ComboBox tChange_CCC = sender as ComboBox;
-            if (tChange_CCC == null) return;
-            string selectedFilter = tChange_CCC.SelectedItem as string;
+            ComboBox tCmbx = sender as ComboBox;
+            if (tCmbx == null) return;
+            string selectedFilter = tCmbx.SelectedItem as string;
             // "*.txt" becomes ".txt"; "*.*" is kept whole as the match-all value.
             if (selectedFilter != "*.*") extFilter = selectedFilter.Substring(1);
             else extFilter = "*.*";
@@ -849,13 +847,11 @@ namespace picker
         // show the selected item's name
         private void ListView_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs args)
         {
-            string selectItem;
             // SelectedFiles ends up holding the name of the last entry in SelectedItems, and is
             // left unchanged when the selection becomes empty.
             foreach (sdFILEINFO item in (sender as ListView).SelectedItems)
             {
-                selectItem = item.Name;
-                SelectedFiles = selectItem;
+                SelectedFiles = item.Name;
             }
         }
     }
@@ -912,7 +908,7 @@ namespace picker
 
         public static IList<DriveInfo> GetRootDirectories()
         {
-            return DriveInfo.GetDrives().Select(x => x).ToList();
+            return DriveInfo.GetDrives().ToList();
         }
     }
 }

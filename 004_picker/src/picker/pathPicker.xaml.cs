@@ -166,7 +166,7 @@ namespace picker
             
             // Selected is a routed event from each TreeViewItem, so one handler on the tree covers
             // items created later.
-            treeV1.AddHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler(TreV1SelectEventHander));
+            treeV1.AddHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler(TreV1SelectEventHandler));
             LoadDirectories();
             // Expanded after LoadDirectories so the drives appear under "Computer" at once.
             tri_Desktop.IsExpanded = true;
@@ -676,7 +676,7 @@ namespace picker
         //Event Handler, TreeView SelectItem
         private string treCurrentPath = "";
         private string TreePath = "";
-        private void TreV1SelectEventHander(object sender, RoutedEventArgs e)
+        private void TreV1SelectEventHandler(object sender, RoutedEventArgs e)
         {
             // OriginalSource is the item actually selected, not an ancestor the event bubbled
             // through.

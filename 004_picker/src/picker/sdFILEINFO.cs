@@ -100,9 +100,7 @@ namespace picker
 
             if (icntype == IconType.OTHERS)
             {
-                int aa = 0;
-                aa = this.Name.LastIndexOf('.');
-                if (aa == -1)
+                if (this.Name.LastIndexOf('.') == -1)
                 {
                     this.BmpImg = new BitmapImage(new Uri("pack://application:,,,/picker;component/Images/file.png", UriKind.Absolute));
                 }

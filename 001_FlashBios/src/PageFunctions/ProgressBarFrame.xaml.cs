@@ -13,7 +13,7 @@ using System.IO;
 
 using System.Management;
 
-using Norrano.EnvironemntControl.Memory;
+using Norrano.EnvironmentControl.Memory;
 
 using ctrllib;
 using fblib;

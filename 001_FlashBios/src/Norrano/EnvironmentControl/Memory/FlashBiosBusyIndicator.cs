@@ -2,7 +2,7 @@ using System;
 using Microsoft.Win32;
 using Norrano.WinRegistry;
 
-namespace Norrano.EnvironemntControl.Memory
+namespace Norrano.EnvironmentControl.Memory
 {
     /// <summary>
     /// Tracks the FlashBiosNow DWORD under HKLM\SOFTWARE\NORRANO\Common, which marks a firmware

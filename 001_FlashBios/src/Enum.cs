@@ -6,7 +6,7 @@ namespace FlashBios
         BiosInformation = 1,
         UpdateFromServer = 2,
         UpdateFromFile = 3,
-        SaveToFie = 4,
+        SaveToFile = 4,
         FaceWizard = 5
     }
 
@@ -14,9 +14,9 @@ namespace FlashBios
     {
         /// <summary>
         /// Each value is one below the AppFeatures value for the same feature. default(FrameIndex)
-        /// is BIOSInformation, not Unknow.
+        /// is BIOSInformation, not Unknown.
         /// </summary>
-        Unknow = -1,
+        Unknown = -1,
         BIOSInformation = 0,
         UpdatefromServer = 1,
         UpdatefromFile = 2,
@@ -56,10 +56,10 @@ namespace FlashBios
     /// <summary>
     /// The mode FlashMgr.FlashBios and FlashMgr.SaveBios are called with.
     /// </summary>
-    public enum Votage
+    public enum FlashMode
     {
-        Falsh_Update = 2,
-        Falsh_Save = 3
+        Flash_Update = 2,
+        Flash_Save = 3
     }
 
     /// <summary>

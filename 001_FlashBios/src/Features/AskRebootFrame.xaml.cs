@@ -16,7 +16,7 @@ namespace FlashBios.Features
     /// </summary>
     public partial class AskRebootFrame : UserControl
     {
-        private FrameIndex m_MainIndex = FrameIndex.Unknow;
+        private FrameIndex m_MainIndex = FrameIndex.Unknown;
         private SpecialCaseValue SpecialCaseMethod { get; set; }
         /// <summary>
         /// private members

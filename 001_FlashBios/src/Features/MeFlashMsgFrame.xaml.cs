@@ -21,7 +21,7 @@ namespace FlashBios.Features
     public partial class MeFlashMsgFrame : UserControl
     {
         private System.Windows.Controls.Frame m_frameSettingArea = null;
-        private FrameIndex m_MainIndex = FrameIndex.Unknow;
+        private FrameIndex m_MainIndex = FrameIndex.Unknown;
 
         #region Constructor
         public MeFlashMsgFrame(FrameIndex mainIndex)

@@ -120,7 +120,7 @@ namespace FlashBios.Features
             LoadResource();
 
             // On bad arguments nothing is hooked and no thread starts, so the page stays inert.
-            if (mainIndex == FrameIndex.Unknow || string.IsNullOrEmpty(initialValue))
+            if (mainIndex == FrameIndex.Unknown || string.IsNullOrEmpty(initialValue))
             {
                 MetroMessageBox.Show(m_szErrPara, m_szError,
                                       MessageBoxButton.OK,
@@ -188,7 +188,7 @@ namespace FlashBios.Features
             m_bLoadDefaultFlag = false;
             LoadResource();
 
-            if (mainIndex == FrameIndex.Unknow || string.IsNullOrEmpty(szPicPath))
+            if (mainIndex == FrameIndex.Unknown || string.IsNullOrEmpty(szPicPath))
             {
                 MetroMessageBox.Show(m_szErrPara, m_szError,
                                       MessageBoxButton.OK,
@@ -255,7 +255,7 @@ namespace FlashBios.Features
             m_bLoadDefaultFlag = false;
             LoadResource();
 
-            if (mainIndex == FrameIndex.Unknow || string.IsNullOrEmpty(szPicPath) || string.IsNullOrEmpty(szBiosPath))
+            if (mainIndex == FrameIndex.Unknown || string.IsNullOrEmpty(szPicPath) || string.IsNullOrEmpty(szBiosPath))
             {
                 MetroMessageBox.Show(m_szErrPara, m_szError,
                                       MessageBoxButton.OK,
@@ -617,9 +617,9 @@ namespace FlashBios.Features
                 int nBkCondFlag = (m_bUpdateBkBiosFlag == true)? 1 : 0;
                 m_FlashMgr.SetBiosConditionFlag((uint)nBkCondFlag);
 
-                // Same call as the file procs except the last argument, which is 2 here and 1
-                // there.
-                retVal = m_FlashMgr.FlashBios(2, m_szBiosPath, m_bLoadDefaultFlag, 2);
+                // Same call as the file procs except the last argument, which is UPDATE_WEB here
+                // and UPDATE_LOCAL there.
+                retVal = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, m_szBiosPath, m_bLoadDefaultFlag, (uint)UpdateType.UPDATE_WEB);
                 
                 if (retVal != 0)
                 {
@@ -737,7 +737,7 @@ namespace FlashBios.Features
                 int nBkCondFlag = (m_bUpdateBkBiosFlag == true) ? 1 : 0;
                 m_FlashMgr.SetBiosConditionFlag((uint)nBkCondFlag);
 
-                retVal = m_FlashMgr.FlashBios(2, m_szBiosPath, m_bLoadDefaultFlag, 1);
+                retVal = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, m_szBiosPath, m_bLoadDefaultFlag, (uint)UpdateType.UPDATE_LOCAL);
                 
                 if (retVal != 0)
                 {
@@ -891,7 +891,7 @@ namespace FlashBios.Features
                 int nBkCondFlag = (m_bUpdateBkBiosFlag == true) ? 1 : 0;
                 m_FlashMgr.SetBiosConditionFlag((uint)nBkCondFlag);
 
-                retVal = m_FlashMgr.FlashBios(2, szBiosPath, m_bLoadDefaultFlag, 1);
+                retVal = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, szBiosPath, m_bLoadDefaultFlag, (uint)UpdateType.UPDATE_LOCAL);
 
                 if (retVal != 0)
                 {
@@ -996,7 +996,7 @@ namespace FlashBios.Features
 
                 // Writes the whole current ROM to m_szBiosPath. The error box is raised after
                 // finally, once the mutex and decode state are released.
-                retVal = m_FlashMgr.SaveBios(3, m_szBiosPath);
+                retVal = m_FlashMgr.SaveBios((int)FlashMode.Flash_Save, m_szBiosPath);
             }
             catch (System.Exception ex)
             {
@@ -1098,7 +1098,7 @@ namespace FlashBios.Features
 
                 if (null != biosDecoder) biosDecoder.Active(LPCBIOSDecodeAddressActionTypes.AddressActionTypePort70);
 
-                retVal = m_FlashMgr.FlashBios(2, szBiosPath, m_bLoadDefaultFlag, 1);
+                retVal = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, szBiosPath, m_bLoadDefaultFlag, (uint)UpdateType.UPDATE_LOCAL);
 
                 if (retVal != 0)
                 {
@@ -1209,7 +1209,7 @@ namespace FlashBios.Features
 
                 // Saves the current ROM into the temporary image. The logo is then extracted from
                 // that file.
-                retVal = m_FlashMgr.SaveBios(3, szBiosPath);
+                retVal = m_FlashMgr.SaveBios((int)FlashMode.Flash_Save, szBiosPath);
                 if (retVal != 0)
                 {
                     GetFlashDllErrorCode(retVal, out errString);
@@ -1332,7 +1332,7 @@ namespace FlashBios.Features
             retVal = 0;
             if (m_bSaveCurrentBiosFlag)
             {
-                retVal = m_FlashMgr.SaveBios(3, m_szSaveCurrentBiosPath);
+                retVal = m_FlashMgr.SaveBios((int)FlashMode.Flash_Save, m_szSaveCurrentBiosPath);
                 if (retVal != 0)
                 {
                     errString = string.Empty;

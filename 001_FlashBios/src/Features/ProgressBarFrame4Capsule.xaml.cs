@@ -80,7 +80,7 @@ namespace FlashBios.Features
             // m_szErrPara. On bad input (an empty value, or an index this page has no worker thread
             // for) the constructor returns early, so no Loaded/Unloaded handlers are attached and
             // no worker thread is started.
-            if ((mainIndex == FrameIndex.Unknow) ||
+            if ((mainIndex == FrameIndex.Unknown) ||
                 (string.IsNullOrEmpty(initialValue)) ||
                 ((mainIndex != FrameIndex.UpdatefromServer) && (mainIndex != FrameIndex.UpdatefromFile)))
             {
@@ -88,7 +88,7 @@ namespace FlashBios.Features
                                      MessageBoxButton.OK,
                                      MessageBoxImage.Error);
                 return;
-            } // end if ((mainIndex == FrameIndex.Unknow) ||
+            } // end if ((mainIndex == FrameIndex.Unknown) ||
               //    (string.IsNullOrEmpty(initialValue)) )
               //    {
 

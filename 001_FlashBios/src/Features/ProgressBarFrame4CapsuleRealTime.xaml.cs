@@ -96,7 +96,7 @@ namespace FlashBios.Features
             LoadResource();
 
             //check parameters
-            if ( ( mainIndex == FrameIndex.Unknow )
+            if ( ( mainIndex == FrameIndex.Unknown )
                 || ( String.IsNullOrEmpty(initialValue) )
                 || ( ( mainIndex != FrameIndex.UpdatefromServer ) && ( mainIndex != FrameIndex.UpdatefromFile ) )
                 )
@@ -421,7 +421,7 @@ namespace FlashBios.Features
                     oLPCBIOSDecode.Active(LPCBIOSDecodeAddressActionTypes.Enable);
                 }
 
-                ret = m_FlashMgr.FlashBios(2, m_szBiosPath, m_bLoadDefaultFlag,(uint) UpdateType.UPDATE_WEB);
+                ret = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, m_szBiosPath, m_bLoadDefaultFlag,(uint) UpdateType.UPDATE_WEB);
                 if (ret != 0)
                 {
                     GetFlashDllErrorCode(ret, out errString);
@@ -554,7 +554,7 @@ namespace FlashBios.Features
                     oLPCBIOSDecode.Active(LPCBIOSDecodeAddressActionTypes.Enable);
                 }
 
-                ret = m_FlashMgr.FlashBios(2, m_szBiosPath, m_bLoadDefaultFlag, (uint)UpdateType.UPDATE_LOCAL);
+                ret = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, m_szBiosPath, m_bLoadDefaultFlag, (uint)UpdateType.UPDATE_LOCAL);
 
                 if (ret != 0)
                 {

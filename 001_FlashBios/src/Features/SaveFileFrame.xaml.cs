@@ -19,7 +19,7 @@ namespace FlashBios.Features
 
         private Frame m_frameSettingArea;    //由上層傳入的Frame反查
 
-        private FrameIndex m_MainIndex = FrameIndex.Unknow;
+        private FrameIndex m_MainIndex = FrameIndex.Unknown;
 
         /// <summary>
         /// Only SaveFile mode starts with Back and Next disabled and an empty path. Next turns on

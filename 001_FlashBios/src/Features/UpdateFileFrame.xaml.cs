@@ -31,7 +31,7 @@ namespace FlashBios.Features
         #endregion
 
 
-        private FrameIndex m_MainIndex = FrameIndex.Unknow;
+        private FrameIndex m_MainIndex = FrameIndex.Unknown;
 
         /// <summary>
         /// In UpdatefromFile mode a passed-in image path fills the box and enables Next at once. An

@@ -54,7 +54,7 @@ namespace FlashBios.Features
         /// <summary>
         /// The wizard page that opened this one; it is passed on unchanged to the flashing pages.
         /// </summary>
-        private FrameIndex m_MainIndex = FrameIndex.Unknow;
+        private FrameIndex m_MainIndex = FrameIndex.Unknown;
         /// <summary>
         /// True while the list shows download servers, false while it shows firmware versions for
         /// the chosen server; Next and Back switch between the two.

@@ -16,7 +16,7 @@ namespace FlashBios.Features
         /// is written beside the executable.
         /// </summary>
         private const string FB_FLASH_BIOS_TEMP_BIN = "FlashBiosTemp.bin";
-        private FrameIndex m_MainIndex = FrameIndex.Unknow;
+        private FrameIndex m_MainIndex = FrameIndex.Unknown;
         private string m_szPicPath;
         private string m_szBiosPath;
         private bool m_bSkipLogoFlag;

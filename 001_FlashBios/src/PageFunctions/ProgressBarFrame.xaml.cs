@@ -406,7 +406,7 @@ namespace FlashBios.PageFunctions
                 return;
             }
 
-            btRtn = m_FlashMgr.FlashBios((int)Votage.Falsh_Update, m_szBiosPath);
+            btRtn = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, m_szBiosPath);
             if (btRtn != 0)
             {
                 String szErrMessage = string.Empty;
@@ -438,7 +438,7 @@ namespace FlashBios.PageFunctions
                 return;
             }
 
-            btRtn = m_FlashMgr.FlashBios((int)Votage.Falsh_Update, m_szBiosPath);
+            btRtn = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, m_szBiosPath);
             if (btRtn != 0)
             {
                 String szErrMessage = string.Empty;
@@ -482,7 +482,7 @@ namespace FlashBios.PageFunctions
 			    return;
 		    }
 
-            btRtn = m_FlashMgr.FlashBios((int)Votage.Falsh_Update, szNewBinPath);
+            btRtn = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, szNewBinPath);
             if (btRtn != 0)
             {
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
@@ -502,7 +502,7 @@ namespace FlashBios.PageFunctions
 
             EnableH2RamRegistry();
 
-            btRtn = m_FlashMgr.SaveBios((int)Votage.Falsh_Save, m_szBiosPath);
+            btRtn = m_FlashMgr.SaveBios((int)FlashMode.Flash_Save, m_szBiosPath);
             if (btRtn != 0)
             {
                 String szErrMessage = string.Empty;
@@ -537,7 +537,7 @@ namespace FlashBios.PageFunctions
 
             EnableH2RamRegistry();
 
-            btRtn = m_FlashMgr.FlashBios((int)Votage.Falsh_Update, szNewBinPath);
+            btRtn = m_FlashMgr.FlashBios((int)FlashMode.Flash_Update, szNewBinPath);
             if (btRtn != 0)
             {
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
@@ -570,7 +570,7 @@ namespace FlashBios.PageFunctions
 
             EnableH2RamRegistry();
 
-            btRtn = m_FlashMgr.SaveBios((int)Votage.Falsh_Save, szSavedBinPath);
+            btRtn = m_FlashMgr.SaveBios((int)FlashMode.Flash_Save, szSavedBinPath);
             if (btRtn != 0)
             {
                 GetFlashDllErrorCode(btRtn, out szErrMessage);
@@ -654,7 +654,7 @@ namespace FlashBios.PageFunctions
             retVal = 0;
             if (m_bSaveCurrentBiosFlag == true)
             {
-                retVal = m_FlashMgr.SaveBios((int)Votage.Falsh_Save, m_szSaveCurrentBiosPath);
+                retVal = m_FlashMgr.SaveBios((int)FlashMode.Flash_Save, m_szSaveCurrentBiosPath);
                 if (retVal != 0)
                 {
                     String szErrMessage = string.Empty;

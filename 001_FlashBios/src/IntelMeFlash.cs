@@ -27,18 +27,18 @@ namespace FlashBios
             {
                 // Kept in the program's own folder, not the user's shared temp folder, so no other
                 // process can swap the archive or the batch file before it runs.
-                String temp_path = AppDomain.CurrentDomain.BaseDirectory;
-                String temp_zip = System.IO.Path.Combine(temp_path, ME_ZIP);
-                String temp_dir = System.IO.Path.Combine(temp_path, FLASH_FOLDER);
+                String base_path = AppDomain.CurrentDomain.BaseDirectory;
+                String zip_path = System.IO.Path.Combine(base_path, ME_ZIP);
+                String flash_dir = System.IO.Path.Combine(base_path, FLASH_FOLDER);
 
-                /* Remove temp_dir. */
-                if (System.IO.Directory.Exists(temp_dir))
+                /* Remove flash_dir. */
+                if (System.IO.Directory.Exists(flash_dir))
                 {
-                    System.IO.Directory.Delete(temp_dir, true);
+                    System.IO.Directory.Delete(flash_dir, true);
                 }
 
-                /* Extract zip to temp_path. */
-                ZipFile.ExtractToDirectory(temp_zip, temp_path);
+                /* Extract zip to base_path. */
+                ZipFile.ExtractToDirectory(zip_path, base_path);
 
                 result = true;
             }
@@ -49,16 +49,16 @@ namespace FlashBios
             return result;
         }
 
-        public bool ExcuteFlash()
+        public bool ExecuteFlash()
         {
             bool result = false;
            
-            if (0 == ExcuteFlashBatch()) { result = true; }
+            if (0 == ExecuteFlashBatch()) { result = true; }
 
             return result;
         }
 
-        int ExcuteFlashBatch()
+        int ExecuteFlashBatch()
         {
             string commandFileName = string.Empty;
             string commandParameters = string.Empty;

@@ -375,7 +375,7 @@ namespace FlashBios.Features
                         IntelMeFlash meFlash = new IntelMeFlash();
                         if (true == meFlash.ExtractZip())
                         {
-                            meFlash.ExcuteFlash();
+                            meFlash.ExecuteFlash();
                         }
                     }
                     else if (m_bDiffMeVer == true && m_MainIndex == FrameIndex.UpdatefromFile)

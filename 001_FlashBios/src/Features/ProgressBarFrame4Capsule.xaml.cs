@@ -283,10 +283,10 @@ namespace FlashBios.Features
                     {
                         // After a server update, ME flashing runs only if the archive extracts.
                         // Either way the reboot page follows.
-                        IntelMeFlash excuteMeObj = new IntelMeFlash();
-                        if (excuteMeObj.ExtractZip() == true)
+                        IntelMeFlash executeMeObj = new IntelMeFlash();
+                        if (executeMeObj.ExtractZip() == true)
                         {
-                            excuteMeObj.ExcuteFlash();
+                            executeMeObj.ExecuteFlash();
                         }
                     }
                     else

@@ -198,7 +198,7 @@ namespace FlashBios.Features
                         IntelMeFlash meFlash = new IntelMeFlash();
                         if (meFlash.ExtractZip())
                         {
-                            meFlash.ExcuteFlash();
+                            meFlash.ExecuteFlash();
                         }
                     }
                     else if ((m_bDiffMeVer == true) && (m_MainIndex == FrameIndex.UpdatefromFile))

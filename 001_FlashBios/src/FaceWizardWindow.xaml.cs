@@ -33,7 +33,7 @@ namespace FlashBios
             InitializeComponent();
             // Config id 4 is the logo-change flow. WarnMsgFrame and its Back button branch on this
             // same value.
-            int iWizConfigId = 4;
+            int iWizConfigId = (int)FB_PAGE_TAG.UPDATE_SERVER_PAGE;
             FaceWizardFrame pageOneFunction = new FaceWizardFrame(iWizConfigId, "", "");
             _frameSettingArea.NavigationService.Navigate(pageOneFunction);
             ClearFrameHistory();

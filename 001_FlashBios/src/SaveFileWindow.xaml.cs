@@ -26,7 +26,7 @@ namespace FlashBios
         {
             InitializeComponent();
 
-            int nAskMode = (short)MessageBoxMode.MSBMF_ASK_REBOOT;
+            int nAskMode = (int)MessageBoxMode.MSBMF_ASK_REBOOT;
             PageFunctions.SaveFileFrame saveFile = new PageFunctions.SaveFileFrame(nAskMode, string.Empty, string.Empty);
             // The save step is opened in ask-reboot mode with empty strings for its other two
             // arguments.

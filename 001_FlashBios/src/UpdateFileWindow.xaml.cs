@@ -23,7 +23,7 @@ namespace FlashBios
         {
             // Index 2 is the update flow. With an empty BIOS path, UpdateFileFrame disables Next
             // and opens the file dialog when it loads.
-            int iMainIndex = 2;
+            int iMainIndex = (int)FB_PAGE_TAG.UPDATE_FILE_PAGE;
             string szPic = "";  
             string szBios = "";
 

@@ -94,22 +94,22 @@ namespace FlashBios.PageFunctions
             m_iMainIndex = iMainIndex;
 
             // Only the flashing modes, 1 and 2, offer to back up the current firmware first.
-            if (iMainIndex == 1 || iMainIndex == 2)
+            if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE || iMainIndex == (int)FB_PAGE_TAG.UPDATE_FILE_PAGE)
             {
                 AskSaveCurrentBios();
             }
 
-            if (iMainIndex == 1)
+            if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE)
             {
                 m_szBiosPath = initialValue;
                 m_workerThread = new Thread(new ThreadStart(UpdateFromServerProc));
             }
-            else if (iMainIndex == 2)
+            else if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_FILE_PAGE)
             {
                 m_szBiosPath = initialValue;
                 m_workerThread = new Thread(new ThreadStart(UpdateFromFileProc));
             }
-            else if (iMainIndex == 3)
+            else if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_SAVE_LOGO)
             {
                 // In this mode initialValue is where the firmware gets saved, and the success
                 // screen stays on this page.
@@ -118,7 +118,7 @@ namespace FlashBios.PageFunctions
                 m_workerThread = new Thread(new ThreadStart(SaveCurrentBiosToFileProc));
             }
 
-            if (iMainIndex != 3)
+            if (iMainIndex != (int)FB_PAGE_TAG.UPDATE_SERVER_SAVE_LOGO)
             {
                 SetFlashingTitleContext();
             }
@@ -154,7 +154,7 @@ namespace FlashBios.PageFunctions
 
             // Mode 3, or mode 4 with bFlag set, only reads firmware, so the saving title is shown
             // and the flashing warning is hidden.
-            if (iMainIndex == 3 || (iMainIndex == 4 && bFlag == true))
+            if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_SAVE_LOGO || (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_PAGE && bFlag == true))
             {
                 this._txtSecTitle.Text = m_szTitleSaving;
                 this._txtWarnMessage.Visibility = System.Windows.Visibility.Collapsed;
@@ -164,7 +164,7 @@ namespace FlashBios.PageFunctions
                 SetFlashingTitleContext();
             }
 
-            if (iMainIndex == 4)
+            if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_PAGE)
             {
 			    m_szPicPath = szPicPath;
                 if (bFlag == true)
@@ -176,7 +176,7 @@ namespace FlashBios.PageFunctions
                     m_workerThread = new Thread(new ThreadStart(FaceWizardUploadProc));
                 }
             }
-            else if (iMainIndex == 3)
+            else if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_SAVE_LOGO)
             {
                 String szCurrentPath = String.Empty;
                 GetCurrentPath(out szCurrentPath);
@@ -212,18 +212,18 @@ namespace FlashBios.PageFunctions
 
             m_iMainIndex = iMainIndex;
 
-            if (iMainIndex == 1 || iMainIndex == 2)
+            if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE || iMainIndex == (int)FB_PAGE_TAG.UPDATE_FILE_PAGE)
             {
                 AskSaveCurrentBios();
             }
 
             m_szPicPath = szPicPath;
             m_szBiosPath = szBiosPath;
-            if (iMainIndex == 1)
+            if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE)
             {
                 m_workerThread = new Thread(new ThreadStart(UpdateFromFileWithLogoProc));
             }
-            else if (iMainIndex == 2)
+            else if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_FILE_PAGE)
             {
                 m_workerThread = new Thread(new ThreadStart(UpdateFromFileWithLogoProc));
             }
@@ -264,17 +264,17 @@ namespace FlashBios.PageFunctions
 
             if (m_bIsFinishProcess)
             {
-                if (m_iMainIndex == 1 || m_iMainIndex == 2)
+                if (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE || m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_FILE_PAGE)
                 {
                     AskRebootFrame askRebootFrame = new AskRebootFrame();
                     this.NavigationService.Navigate(askRebootFrame);
                 }
-                else if (m_iMainIndex == 3 && m_bGo2WarnPage)
+                else if (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_SAVE_LOGO && m_bGo2WarnPage)
                 {
                     // Mode 3 reached through the picture-path constructor saved into
                     // FlashBiosTemp.bin next to the executable. That path is passed on to the
                     // warning page, so the file must outlive this page.
-                    WarnMsgFrame warnMsgFrame = new WarnMsgFrame(4, false, m_szPicPath, m_szBiosPath);
+                    WarnMsgFrame warnMsgFrame = new WarnMsgFrame((int)FB_PAGE_TAG.UPDATE_SERVER_PAGE, false, m_szPicPath, m_szBiosPath);
                     this.NavigationService.Navigate(warnMsgFrame);
                 }
                 else
@@ -291,7 +291,7 @@ namespace FlashBios.PageFunctions
 
             // The temporary image is kept only for that hand-off to the warning page. In every
             // other case it is removed here, whether the job succeeded or failed.
-            if (m_iMainIndex != 3 || !m_bGo2WarnPage)
+            if (m_iMainIndex != (int)FB_PAGE_TAG.UPDATE_SERVER_SAVE_LOGO || !m_bGo2WarnPage)
             {
                 DeleteBiosTempFile();
             }
@@ -818,7 +818,7 @@ namespace FlashBios.PageFunctions
             {
                 File.Delete(szTempBiosPath);
             }
-            if (m_iMainIndex == 1 && File.Exists(m_szBiosPath))
+            if (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE && File.Exists(m_szBiosPath))
             {
                 File.Delete(m_szBiosPath);
             }

@@ -31,7 +31,7 @@ namespace FlashBios.PageFunctions
 
             // Index 3 is the backup flow. Both buttons start off and the path starts empty, so
             // Next waits for a chosen location.
-            if (3 == iMainIndex)
+            if ((int)MessageBoxMode.MSBMF_ASK_REBOOT == iMainIndex)
             {
                 _btnBackSetting.IsEnabled = false;
 
@@ -49,7 +49,7 @@ namespace FlashBios.PageFunctions
         {
             // The save dialog opens each time the page loads in the backup flow, including after
             // navigating back to it.
-            if (3 == m_iMainIndex)
+            if ((int)MessageBoxMode.MSBMF_ASK_REBOOT == m_iMainIndex)
             {
                 DisplayCustomSaveFileDialog();
             }

@@ -33,7 +33,7 @@ namespace FlashBios.PageFunctions
             this.Loaded += new System.Windows.RoutedEventHandler(UpdateFileFrame_Loaded);
             this.Unloaded += new System.Windows.RoutedEventHandler(UpdateFileFrame_Unloaded);
 
-            if (2 == iMainIndex)
+            if ((int)FB_PAGE_TAG.UPDATE_FILE_PAGE == iMainIndex)
             {
                 _btnBackSetting.IsEnabled = false;
 
@@ -59,7 +59,7 @@ namespace FlashBios.PageFunctions
         /// </summary>
         private void UpdateFileFrame_Loaded(object sender, EventArgs e)
         {
-            if ( (2 == m_iMainIndex) && (String.IsNullOrEmpty(m_szBiosPath)) )
+            if ( ((int)FB_PAGE_TAG.UPDATE_FILE_PAGE == m_iMainIndex) && (String.IsNullOrEmpty(m_szBiosPath)) )
             {
                 DisplayOpenFileDialog();
             }

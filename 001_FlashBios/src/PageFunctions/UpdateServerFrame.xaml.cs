@@ -42,7 +42,7 @@ namespace FlashBios.PageFunctions
             m_iMainIndex = iMainIndex;
             m_szPicPath = szPicPath;
             m_szBiosPath = szBiosPath;
-            if (iMainIndex == 1)
+            if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE)
             {
                 // A freshly created list box has nothing selected, so SelectedIndex is -1 at this
                 // point.

@@ -31,7 +31,7 @@ namespace FlashBios.PageFunctions
             m_szBiosPath = szBiosPath;
             m_bSkipFlag = bSkipFlag;
             LoadResource();
-            if (iMainIndex == 4 && !bSkipFlag)
+            if (iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_PAGE && !bSkipFlag)
             {
 
                 // LOGO Warning Message .
@@ -82,12 +82,12 @@ namespace FlashBios.PageFunctions
         {
             // Each index uses a different ProgressBarFrame constructor. For 1 and 2, the skip flag
             // decides whether the picture path is passed along.
-            if (m_iMainIndex == 4)
+            if (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_PAGE)
             {
                 ProgressBarFrame aProgressBarFrame = new ProgressBarFrame(m_iMainIndex, m_bSkipFlag, m_szPicPath);
                 this.NavigationService.Navigate(aProgressBarFrame);
             }
-            else if ((m_iMainIndex == 2) || (m_iMainIndex == 1))
+            else if ((m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_FILE_PAGE) || (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE))
             {
                 if (m_bSkipFlag == true)
                 {
@@ -105,17 +105,17 @@ namespace FlashBios.PageFunctions
         }
         private void btnBackButton_Click(object sender, RoutedEventArgs e)
         {
-            if (m_iMainIndex == 4)
+            if (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_PAGE)
             {
                 FaceWizardFrame aSettingsFrame = new FaceWizardFrame(m_iMainIndex, "", m_szBiosPath);
                 this.NavigationService.Navigate(aSettingsFrame);
             }
-            else if (m_iMainIndex == 2)
+            else if (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_FILE_PAGE)
             {
                 UpdateFileFrame aUpdateFile = new UpdateFileFrame(m_iMainIndex, m_szPicPath, m_szBiosPath);
                 this.NavigationService.Navigate(aUpdateFile);
             }
-            else if (m_iMainIndex == 1)
+            else if (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE)
             {
                 UpdateServerFrame aUpdateFile = new UpdateServerFrame(m_iMainIndex, m_szPicPath, "");
                 this.NavigationService.Navigate(aUpdateFile);
@@ -131,11 +131,11 @@ namespace FlashBios.PageFunctions
             Binding bind = new Binding();
             XmlDataProvider xmlDataProvider = (XmlDataProvider)FindResource("_xmlLanguage");
             bind.Source = xmlDataProvider;
-            if ((m_iMainIndex == 1) || (m_iMainIndex == 2))
+            if ((m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_NO_RECORD_PAGE) || (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_FILE_PAGE))
             {
                 bind.XPath = "Bios/WarnMsg/BiosWarnMsg";
             }
-            else if (m_iMainIndex == 4)
+            else if (m_iMainIndex == (int)FB_PAGE_TAG.UPDATE_SERVER_PAGE)
             {
                 bind.XPath = "Bios/WarnMsg/LogoWarnMsg";
             }

@@ -132,7 +132,7 @@ namespace FlashBios
         /// one language map to the same code, and any LCID not listed falls back to ENG, so the
         /// result is always a non-empty supported code.
         /// </summary>
-        protected void RetrieveUserEnviornmentLanguage(
+        protected void RetrieveUserEnvironmentLanguage(
             out string culture)
         {
             string strLanguage = string.Empty;
@@ -471,7 +471,7 @@ namespace FlashBios
                 if (string.IsNullOrEmpty(strBiosLanguageFromApp))
                 {
                     string strCulture = string.Empty;
-                    this.RetrieveUserEnviornmentLanguage(out strCulture);
+                    this.RetrieveUserEnvironmentLanguage(out strCulture);
 
                     // The locale switch only yields supported codes, so this check guards against
                     // the two lists drifting apart.

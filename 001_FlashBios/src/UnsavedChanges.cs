@@ -21,8 +21,7 @@ namespace FlashBios
             // The path is fixed from the working directory at construction. A later change of
             // directory does not move the file.
             string curPath = System.IO.Directory.GetCurrentDirectory();
-            string fileName = XML_CONFIG_FILE_NAME;
-            m_filePath = System.IO.Path.Combine(curPath, fileName); 
+            m_filePath = System.IO.Path.Combine(curPath, XML_CONFIG_FILE_NAME); 
         }
 
         public string FilePath 
@@ -98,7 +97,7 @@ namespace FlashBios
         {
             try
             {
-                RetieveFlags(out bDataChanges, out bSaveChanges);
+                RetrieveFlags(out bDataChanges, out bSaveChanges);
             }
             catch (Exception ex)
             {
@@ -121,7 +120,7 @@ namespace FlashBios
 
             try
             {
-                RetieveChangeFlag(out bDataChanges);
+                RetrieveChangeFlag(out bDataChanges);
             }
             catch (Exception ex)
             {
@@ -196,7 +195,7 @@ namespace FlashBios
             {
                 // Read before the writer below opens the file, because opening it truncates the
                 // file and the stored ChangeFlag would be lost.
-                RetieveChangeFlag(out bDataChanges);
+                RetrieveChangeFlag(out bDataChanges);
 
                 objUnsavedChangesData.ChangeFlag = bDataChanges;
                 objUnsavedChangesData.SaveFlag = bSaveChanges;
@@ -213,7 +212,7 @@ namespace FlashBios
             }
         }
 
-        public void RetieveFlags(out Boolean bDataChanges, out Boolean bSaveChanges)
+        public void RetrieveFlags(out Boolean bDataChanges, out Boolean bSaveChanges)
         {
             bDataChanges = false;
             bSaveChanges = false;
@@ -250,7 +249,7 @@ namespace FlashBios
                 throw;
             }
         }
-        public void RetieveChangeFlag(out Boolean bDataChanges)
+        public void RetrieveChangeFlag(out Boolean bDataChanges)
         {
             bDataChanges = false;
 

@@ -59,7 +59,7 @@ namespace Norrano.EnvironmentControl.Memory
         public bool IsEnableFlag()
         {
             bool bResult = false;              
-            uint dWriteValue = 0;
+            uint dReadValue = 0;
 
             if (m_regKeyMgr == null)
             {
@@ -78,9 +78,9 @@ namespace Norrano.EnvironmentControl.Memory
                     return bResult;
                 }
 
-                m_regKeyMgr.ReadDwordValue(HiveMemberName, Subkey, REG_NAME_FLASH_BIOS_NOW, out dWriteValue);
+                m_regKeyMgr.ReadDwordValue(HiveMemberName, Subkey, REG_NAME_FLASH_BIOS_NOW, out dReadValue);
                 
-                if (dWriteValue == 1)
+                if (dReadValue == 1)
                 {
                     bResult = true;
                 }

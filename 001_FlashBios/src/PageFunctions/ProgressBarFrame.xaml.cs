@@ -84,7 +84,7 @@ namespace FlashBios.PageFunctions
                 return;
             }
 
-            InitialVaribles();
+            InitialVariables();
 
             Loaded   += new RoutedEventHandler(ProgressWindow_Loaded);
             Unloaded += new RoutedEventHandler(ProgressWindow_Unloaded);
@@ -145,7 +145,7 @@ namespace FlashBios.PageFunctions
                 return;
             }
 
-            InitialVaribles();
+            InitialVariables();
 
             Loaded   += new RoutedEventHandler(ProgressWindow_Loaded);
             Unloaded += new RoutedEventHandler(ProgressWindow_Unloaded);
@@ -205,7 +205,7 @@ namespace FlashBios.PageFunctions
                 return;
             }
 
-            InitialVaribles();
+            InitialVariables();
 
             Loaded   += new RoutedEventHandler(ProgressWindow_Loaded);
             Unloaded += new RoutedEventHandler(ProgressWindow_Unloaded);
@@ -719,7 +719,7 @@ namespace FlashBios.PageFunctions
         /// Resets the static state left from any earlier instance, because the polling loop and the
         /// completion handler read these fields.
         /// </summary>
-        private void InitialVaribles()
+        private void InitialVariables()
         {
             this._btnBackSetting.IsEnabled = false;
             this._btnNextSetting.IsEnabled = false;
@@ -746,9 +746,7 @@ namespace FlashBios.PageFunctions
         /// </summary>
         private void GetCurrentPath(out string currPath)
         {
-            string szCurrentPath = String.Empty;
-            szCurrentPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
-            currPath = szCurrentPath;
+            currPath = AppDomain.CurrentDomain.BaseDirectory;
         }
 
         /// <summary>
@@ -844,7 +842,7 @@ namespace FlashBios.PageFunctions
                 val = "Unknow ...";
             }
 
-            status = String.Copy(val);
+            status = val;
         }
 
 
@@ -857,14 +855,14 @@ namespace FlashBios.PageFunctions
 
             // Codes 1 to 17 have localized texts. Codes 3, 4, 10, 11, 12 and 13 all share the
             // Err15 message, so for example code 11 shows the text for Err15.
-            if (dwErrCode >= 1 && dwErrCode < 18)
+            if (dwErrCode >= (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_NO_CHANGE && dwErrCode < (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_MAX)
             {
-                if(dwErrCode == 3 ||
-                    dwErrCode == 4 ||
-                    dwErrCode == 10 ||
-                    dwErrCode == 11 ||
-                    dwErrCode == 12 ||
-                    dwErrCode == 13)
+                if(dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_INVALID_PFAT ||
+                    dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_INVALID_LOGO ||
+                    dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_README_FILE ||
+                    dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_INSTL_FILE ||
+                    dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_CFG_FILE ||
+                    dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_CTD_FILE)
                 {
                     rpath = "ChangeLogoError/Err15";
                 }else{
@@ -879,7 +877,7 @@ namespace FlashBios.PageFunctions
                 val = "Unknow ...";
             }
 
-            status = String.Copy(val);
+            status = val;
         }
 
 

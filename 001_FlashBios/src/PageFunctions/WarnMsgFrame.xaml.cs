@@ -153,9 +153,9 @@ namespace FlashBios.PageFunctions
 
             MultiLanguageResource resource = new MultiLanguageResource(this);
 
-            if (dwErrCode >= 1 && dwErrCode < 18)
+            if (dwErrCode >= (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_NO_CHANGE && dwErrCode < (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_MAX)
             {                
-                if (dwErrCode == 3 || dwErrCode == 4 || dwErrCode == 10 || dwErrCode == 11 || dwErrCode == 12 || dwErrCode == 13)
+                if (dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_INVALID_PFAT || dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_INVALID_LOGO || dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_README_FILE || dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_INSTL_FILE || dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_CFG_FILE || dwErrCode == (byte)ChangeLogoMgr.ChangeLogoInternalErr.I_CL_ERR_CTD_FILE)
                     szErrorCode = "ChangeLogoError/Err15";
                 else
                     szErrorCode = "ChangeLogoError/Err" + dwErrCode.ToString();                
@@ -166,7 +166,7 @@ namespace FlashBios.PageFunctions
             if (string.IsNullOrEmpty(szMessage))
                 szMessage = "Unknow ...";
 
-            status = string.Copy(szMessage);
+            status = szMessage;
         }
     }
 }

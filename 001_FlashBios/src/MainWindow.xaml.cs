@@ -837,20 +837,14 @@ namespace FlashBios
         /// </summary>
         private bool Is9SeriesMotherBoard()
         {
-            bool bOut = false;
             FlashMgr fm = new FlashMgr();
 
-            bOut = fm.GetIs9SeriesMotherBoard();
-
-            return bOut;
+            return fm.GetIs9SeriesMotherBoard();
         }
 
         private void GetCurrentPath(out string currPath)
         {
-            string currentPath = string.Empty;
-
-            currentPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
-            currPath = currentPath;
+            currPath = AppDomain.CurrentDomain.BaseDirectory;
         }
 
         private void Frame_Navigating(object sender, NavigatingCancelEventArgs e)
@@ -1036,15 +1030,13 @@ namespace FlashBios
             // empty.
             foreach (var data in titleData)
             {
-                String strTitle = (String)data;
-                title = strTitle;
+                title = (String)data;
                 break;
             }
 
             foreach (var data in messageData)
             {
-                String strMessage = (String)data;
-                message = strMessage;
+                message = (String)data;
                 break;
             }
 

@@ -222,7 +222,7 @@ namespace FlashBios.Features
                 strDisplayText = "Flash Bios unknow error.";
             }
 
-            status  = string.Copy (strDisplayText);
+            status  = strDisplayText;
         }
     }
 }

@@ -597,7 +597,7 @@ namespace FlashBios.Features
         {
             string szCurrPath = string.Empty;
 
-            szCurrPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            szCurrPath = AppDomain.CurrentDomain.BaseDirectory;
 
             currPath = szCurrPath;
         }
@@ -628,7 +628,7 @@ namespace FlashBios.Features
                 resText = "Unknow ...";
             }
 
-            status = string.Copy(resText);
+            status = resText;
         }
 
         private void CheckPicWithChangeLogoTool()

@@ -41,7 +41,7 @@ namespace FlashBios.Features
             {
                 string updatepath = string.Empty;
                 string curfolder = string.Empty;
-                curfolder = AppDomain.CurrentDomain.BaseDirectory.ToString();
+                curfolder = AppDomain.CurrentDomain.BaseDirectory;
                 // When updating from a file, Next stays disabled and Back ends the program
                 // instead.
                 _btnNextSetting.IsEnabled = false;
@@ -163,7 +163,7 @@ namespace FlashBios.Features
             {
                 ChangeLogoErrorName = "Unknow ...";
             }
-            status = String.Copy(ChangeLogoErrorName);
+            status = ChangeLogoErrorName;
         }
 
         private bool GetSkylakeFlag()

@@ -1449,7 +1449,7 @@ namespace FlashBios.Features
             string szCurrPath = string.Empty;
             // Temp images and backups are kept in the executable's folder, not the working
             // directory.
-            szCurrPath = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
+            szCurrPath = System.AppDomain.CurrentDomain.BaseDirectory;
             currPath = szCurrPath;
         }
 
@@ -1536,7 +1536,7 @@ namespace FlashBios.Features
             {
                 szDisplayText = "Flash Bios unknow error.";
             }
-            status = string.Copy(szDisplayText);
+            status = szDisplayText;
         }
 
         private void GetChangeLogoErrorCode(byte dwErrCode, out string status)
@@ -1563,7 +1563,7 @@ namespace FlashBios.Features
             {
                 szDisplayText = "Unknow ...";
             }
-            status = string.Copy(szDisplayText);
+            status = szDisplayText;
         }
 
         private bool GetBiosRuleVersion(out string ruleVersion)

@@ -711,7 +711,7 @@ namespace FlashBios.Features
                 szValue = "Flash Bios unknow error.";
             } // end if (string.IsNullOrEmpty(szValue))
 
-            status = string.Copy(szValue);
+            status = szValue;
 
         }
         #endregion

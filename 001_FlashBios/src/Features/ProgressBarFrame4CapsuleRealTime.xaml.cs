@@ -687,7 +687,7 @@ namespace FlashBios.Features
         private void GetCurrentPath(out string currPath)
         {
             string szCurrentDirectory = string.Empty;
-            szCurrentDirectory = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
+            szCurrentDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
 
             currPath = szCurrentDirectory;
         }
@@ -742,7 +742,7 @@ namespace FlashBios.Features
             {
                 szDisplayText = "Flash Bios unknow error.";
             }
-            status = string.Copy(szDisplayText);
+            status = szDisplayText;
         }
 
         private void LoadResource()

@@ -457,7 +457,7 @@ namespace FlashBios.Features
         private void GetCurrentPath(out string currPath)
         {
             string szTmpPath = string.Empty;
-            szTmpPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            szTmpPath = AppDomain.CurrentDomain.BaseDirectory;
 
             currPath = szTmpPath;
         }

@@ -55,7 +55,7 @@ namespace FlashBios.Features
             {
                 byte bRetCode = 0;
                 string szTempBiosFilePath = string.Empty;
-                szTempBiosFilePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + FB_FLASH_BIOS_TEMP_BIN;
+                szTempBiosFilePath = AppDomain.CurrentDomain.BaseDirectory + FB_FLASH_BIOS_TEMP_BIN;
 
                 // With no BIOS file, nothing is patched and the page stays as loaded, with Next
                 // enabled.
@@ -299,7 +299,7 @@ namespace FlashBios.Features
                 szErrMsg = "Unknow ...";
             }
 
-            status = string.Copy(szErrMsg);
+            status = szErrMsg;
 
             return;
         }

@@ -417,10 +417,7 @@ namespace FlashBios.PageFunctions
 
         private void GetCurrentPath(out string currPath)
         {
-            string szCurrentPath = string.Empty;
-            szCurrentPath = System.AppDomain.CurrentDomain.BaseDirectory.ToString();
-
-            currPath = szCurrentPath;
+            currPath = System.AppDomain.CurrentDomain.BaseDirectory;
         }
 
         /// <summary>
@@ -456,7 +453,7 @@ namespace FlashBios.PageFunctions
                 displayText = "Unknow ...";
             }
 
-            status = string.Copy(displayText);
+            status = displayText;
         }
 
         /// <summary>

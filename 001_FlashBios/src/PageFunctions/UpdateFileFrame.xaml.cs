@@ -144,13 +144,10 @@ namespace FlashBios.PageFunctions
 
         private bool Is9SeriesMotherBoard()
         {
-            bool bIs9SeriesMotherBoard = false;
             FlashMgr
                     objFlashMgr = new FlashMgr();
 
-            bIs9SeriesMotherBoard = objFlashMgr.GetIs9SeriesMotherBoard();
-
-            return bIs9SeriesMotherBoard;
+            return objFlashMgr.GetIs9SeriesMotherBoard();
         }
     }
 }

@@ -111,8 +111,7 @@ namespace FlashBios.PageFunctions
                 ctrllib.CustomMessageBox.Show(szCaption, szMessage, ctrllib.CustomMessageBoxButton.OK);
                 _btnBackSetting.IsEnabled = false;
                 _btnNextSetting.IsEnabled = false;
-                alloc = null;
-                return alloc;
+                return null;
             }
             alloc.AddRange(ListBoxServerList);
             return alloc;
@@ -255,40 +254,33 @@ namespace FlashBios.PageFunctions
             var flashMgr = new FlashMgr();
             string szModel = string.Empty;
 
-            string szBIOSProd = string.Empty;
-            string szLogoProd = string.Empty;
+            string szPartNumber = string.Empty;
+            string szVendor = string.Empty;
 
-            flashMgr.GetBiosInfo(out szModel, out szBIOSProd, out szLogoProd);
-            szBiosPartNumber = szBIOSProd;
-            m_szPartNumber = szBIOSProd;
+            flashMgr.GetBiosInfo(out szModel, out szPartNumber, out szVendor);
+            szBiosPartNumber = szPartNumber;
+            m_szPartNumber = szPartNumber;
         }
 
         private void GetCurrentPath(out string currPath)
         {
-            string strFullPath = string.Empty;
-
-            strFullPath = AppDomain.CurrentDomain.BaseDirectory.ToString();
-            currPath = strFullPath;
+            currPath = AppDomain.CurrentDomain.BaseDirectory;
         }
         private void GetInternetBIOSFilePath(string partNumber, int iSelectIndex)
         {
-            string szBiosPath = string.Empty;
             string szCurrPath = string.Empty;
             GetCurrentPath(out szCurrPath);
             // The path is the application base directory, then the lower-case part number, then
             // the index as an extension. For example, part "ABC123" with index 2 gives
             // "<base>abc123.2". No separator is added, so this relies on BaseDirectory ending with
             // one.
-            szBiosPath = szCurrPath + partNumber.ToLower() + "." + iSelectIndex.ToString();
-            m_szBiosPath = szBiosPath;
+            m_szBiosPath = szCurrPath + partNumber.ToLower() + "." + iSelectIndex.ToString();
         }
 
        private bool Is9SeriesMotherBoard()
         {
-            bool bIs9Series = false;
             var flashMgr = new FlashMgr();
-            bIs9Series= flashMgr.GetIs9SeriesMotherBoard();
-            return bIs9Series;
+            return flashMgr.GetIs9SeriesMotherBoard();
         }
 
         /// <summary>

@@ -14,10 +14,10 @@
 #include <stdlib.h>
 #include <string.h>
 
-#define MAX_MODAL_NAME 80
+#define MAX_MODEL_NAME 80
 #define MAX_PART_NUMBER 9
 
-static char chip[1024], model[MAX_MODAL_NAME], part[MAX_PART_NUMBER], flash[MAX_MODAL_NAME];
+static char chip[1024], model[MAX_MODEL_NAME], part[MAX_PART_NUMBER], flash[MAX_MODEL_NAME];
 static long long vendor;
 static volatile int action, progress;
 
@@ -87,18 +87,18 @@ static void finish(void)
     progress = 100;
 }
 
-void Get_Bios_InfoEx(char *szBiosModalname, char *szBiosPartnumber, long long *lBiosVenderType)
+void Get_Bios_InfoEx(char *szBiosModelname, char *szBiosPartnumber, long long *lBiosVendorType)
 {
     load_settings();
-    copy_value(szBiosModalname, MAX_MODAL_NAME, model);
+    copy_value(szBiosModelname, MAX_MODEL_NAME, model);
     copy_value(szBiosPartnumber, MAX_PART_NUMBER, part);
-    *lBiosVenderType = vendor;
+    *lBiosVendorType = vendor;
 }
 
 void Get_Flash_InfoEx(char *szFlashType, unsigned int *FlashSize)
 {
     load_settings();
-    copy_value(szFlashType, MAX_MODAL_NAME, flash);
+    copy_value(szFlashType, MAX_MODEL_NAME, flash);
     *FlashSize = 0;
     FILE *f = fopen(chip, "rb");
     if (f) {

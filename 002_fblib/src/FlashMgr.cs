@@ -29,9 +29,9 @@ namespace fblib
             return;
         }
 
-        public void GetBiosInfo(out string szBiosModalname, out string szBiosPartNumber, out string szBiosVendor)
+        public void GetBiosInfo(out string szBiosModelname, out string szBiosPartNumber, out string szBiosVendor)
         {
-            RetrieveBiosInfo(out szBiosModalname, out szBiosPartNumber, out szBiosVendor);
+            RetrieveBiosInfo(out szBiosModelname, out szBiosPartNumber, out szBiosVendor);
 
             return;
         }
@@ -61,11 +61,11 @@ namespace fblib
         {
             uint uFlashSize = 0;
             string szSize = String.Empty;
-            StringBuilder sbFlashModalName = new StringBuilder("", 80);
+            StringBuilder sbFlashModelName = new StringBuilder("", 80);
 
             try
             {
-                NativeFlashBios.Get_Flash_InfoEx(sbFlashModalName, ref uFlashSize);
+                NativeFlashBios.Get_Flash_InfoEx(sbFlashModelName, ref uFlashSize);
             }
             catch (Exception e)
             {
@@ -104,13 +104,13 @@ namespace fblib
                     break;
             }
 
-            szFlashType = sbFlashModalName.ToString();
+            szFlashType = sbFlashModelName.ToString();
             szFlashSize = szSize;
 
             return;
         }
 
-        private void RetrieveBiosInfo(out string szBiosModalname, out string szBiosPartNumber, out string szBiosVendor)
+        private void RetrieveBiosInfo(out string szBiosModelname, out string szBiosPartNumber, out string szBiosVendor)
         {
             long lVendorType = 0;
             string szVendor = String.Empty;
@@ -143,7 +143,7 @@ namespace fblib
                     break;
             }
 
-            szBiosModalname = sbName.ToString();
+            szBiosModelname = sbName.ToString();
             szBiosPartNumber = sbPartNumber.ToString();
             szBiosVendor = szVendor;
 

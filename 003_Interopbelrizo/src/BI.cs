@@ -8,7 +8,7 @@ namespace Interop.belrizo
 		/// </summary>
 		internal const int BI_MAX_PATH = 256;
 
-		internal const int BI_MAX_MODAL_NAME = 80;
+		internal const int BI_MAX_MODEL_NAME = 80;
 
 		internal const int BI_MAX_PART_NUMBER = 9;
 

@@ -15,8 +15,8 @@ namespace Interop.belrizo
 		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = BI.BI_MAX_PART_NUMBER)]
 		public string BiosPartnumber;
 
-		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = BI.BI_MAX_MODAL_NAME)]
-		public string BiosModalname;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst = BI.BI_MAX_MODEL_NAME)]
+		public string BiosModelname;
 
 		/// <summary>
 		/// A size of 1 leaves room only for the terminator, so this string always marshals back

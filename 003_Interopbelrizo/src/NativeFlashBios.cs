@@ -11,7 +11,7 @@ namespace Interop.belrizo
         /// writes into them and cannot grow them.
         /// </summary>
         [DllImport("FBIOS.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, CharSet = CharSet.Ansi)]
-        public static extern void Get_Bios_InfoEx([Out] StringBuilder szBiosModalname, [Out] StringBuilder szBiosPartnumber, ref long lBiosVenderType);
+        public static extern void Get_Bios_InfoEx([Out] StringBuilder szBiosModelname, [Out] StringBuilder szBiosPartnumber, ref long lBiosVendorType);
 
         [DllImport("FBIOS.dll", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true, CharSet = CharSet.Ansi)]
         public static extern void Get_Flash_InfoEx([Out] StringBuilder szFlashType, ref uint FlashSize);

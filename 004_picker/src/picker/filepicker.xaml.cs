@@ -216,14 +216,14 @@ namespace picker
         {
             int pos = 0;
             int nStart = 0;
-            List<string> FileFilterArry = new List<string>();
+            List<string> FileFilterArray = new List<string>();
             // FileFilter is a '|'-separated list such as "*.txt|*.log", giving the entries "*.txt"
             // and "*.log". It must not be empty, because Substring(1) needs at least one
             // character.
             nStart = fileFilter.IndexOf('|');
             if (pos == 0 && nStart == -1)
             {
-                FileFilterArry.Add(fileFilter);
+                FileFilterArray.Add(fileFilter);
                 // Substring(1) drops the leading '*', so "*.txt" becomes ".txt", the form
                 // FileInfo.Extension uses.
                 extFilter = fileFilter.Substring(1);
@@ -233,7 +233,7 @@ namespace picker
                 while (nStart != -1)
                 {
                     string tSubFilterStr = fileFilter.Substring(pos, nStart - pos);
-                    FileFilterArry.Add(tSubFilterStr);
+                    FileFilterArray.Add(tSubFilterStr);
                     // Only the first entry sets the initial extension filter.
                     if (extFilter == "") extFilter = tSubFilterStr.Substring(1);
                     // Move past the '|' so the next search starts at the following entry.
@@ -241,9 +241,9 @@ namespace picker
                     nStart = fileFilter.IndexOf('|', pos);
                 }
                 // The text after the last '|' is the final entry.
-                FileFilterArry.Add(fileFilter.Substring(pos));
+                FileFilterArray.Add(fileFilter.Substring(pos));
             }
-            FileFilterItems = FileFilterArry;
+            FileFilterItems = FileFilterArray;
             // Selecting the first entry raises cmbx_FilesType_SelectionChanged, which recomputes
             // extFilter from that entry and turns "*.*" back into the match-all value.
             cmbx_FilesType.SelectedIndex = 0;

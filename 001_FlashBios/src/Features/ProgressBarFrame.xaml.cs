@@ -48,7 +48,7 @@ namespace FlashBios.Features
         private FlashMgr m_FlashMgr;
         private Thread m_workerThread;
         /// <summary>
-        /// These fields are static, so every ProgressBarFrame shares them. InitialVaribles resets
+        /// These fields are static, so every ProgressBarFrame shares them. InitialVariables resets
         /// only some of them. The others keep whatever the previous frame left.
         /// </summary>
         private static string m_szPicPath;
@@ -128,7 +128,7 @@ namespace FlashBios.Features
                 return;
             }
 
-            InitialVaribles();
+            InitialVariables();
 
             this.Loaded += new RoutedEventHandler(ProgressWindow_Loaded);
             this.Unloaded += new RoutedEventHandler(ProgressWindow_Unloaded);
@@ -196,7 +196,7 @@ namespace FlashBios.Features
                 return;
             }
 
-            InitialVaribles();
+            InitialVariables();
 
             this.Loaded += new RoutedEventHandler(ProgressWindow_Loaded);
             this.Unloaded += new RoutedEventHandler(ProgressWindow_Unloaded);
@@ -263,7 +263,7 @@ namespace FlashBios.Features
                 return;
             }
 
-            InitialVaribles();
+            InitialVariables();
 
             this.Loaded += new RoutedEventHandler(ProgressWindow_Loaded);
             this.Unloaded += new RoutedEventHandler(ProgressWindow_Unloaded);
@@ -1426,7 +1426,7 @@ namespace FlashBios.Features
             return rtval;
         }
 
-        private void InitialVaribles()
+        private void InitialVariables()
         {
             _btnBackSetting.IsEnabled = false;
             _btnNextSetting.IsEnabled = false;

@@ -27,7 +27,7 @@ namespace FlashBios.Features
         static private FrameIndex m_MainIndex;
         /// <summary>
         /// These fields are static, so every instance of this page shares them. The worker thread
-        /// writes them and the UI thread reads them. A new page resets them in InitialVaribles and
+        /// writes them and the UI thread reads them. A new page resets them in InitialVariables and
         /// again in the constructor.
         /// </summary>
         static private string m_szPicPath;
@@ -92,7 +92,7 @@ namespace FlashBios.Features
               //    (string.IsNullOrEmpty(initialValue)) )
               //    {
 
-            InitialVaribles();
+            InitialVariables();
 
             this.Loaded += ProgressWindow_Loaded;
             this.Unloaded += ProgressWindow_Unloaded;
@@ -674,7 +674,7 @@ namespace FlashBios.Features
         /// Both buttons stay disabled while flashing. Only the success path in OnOperationCompleted
         /// enables Next.
         /// </summary>
-        private void InitialVaribles()
+        private void InitialVariables()
         {
             _btnBackSetting.IsEnabled = false;
             _btnNextSetting.IsEnabled = false;

@@ -111,7 +111,7 @@ namespace FlashBios.Features
             // This must run before the path is stored below, because it clears the shared static
             // path and flags. These statics keep their values from any earlier instance of this
             // page.
-            InitialVaribles();
+            InitialVariables();
 
             this.Loaded += new RoutedEventHandler(ProgressWindow_Loaded);
             this.Unloaded += new RoutedEventHandler(ProgressWindow_Unloaded);
@@ -665,7 +665,7 @@ namespace FlashBios.Features
             return retFlag;
         }
 
-        private void InitialVaribles()
+        private void InitialVariables()
         {
             this._btnBackSetting.IsEnabled = false;
             this._btnNextSetting.IsEnabled = false;

@@ -68,12 +68,12 @@ namespace FlashBios
         private bool UpdateBiosInfo()
         {
             string biosVer = string.Empty;
-            string biosDate = string.Empty;
+            string biosPartNumber = string.Empty;
             string biosVendor = string.Empty;
             
             try
             {
-                m_FlashMgr.GetBiosInfo(out biosVer, out biosDate, out biosVendor);
+                m_FlashMgr.GetBiosInfo(out biosVer, out biosPartNumber, out biosVendor);
             }
             catch (Exception ex)
             {

@@ -32,7 +32,7 @@ namespace FlashBios.Features
         /// </summary>
         private Boolean UpdateBiosInfo()
         {
-            string bios_verion = string.Empty;
+            string bios_version = string.Empty;
             string bios_date = string.Empty;
             string bios_vendor = string.Empty;
             string ec_version = string.Empty;
@@ -62,7 +62,7 @@ namespace FlashBios.Features
                 }
                 else
                 {
-                    m_FlashMgr.GetBiosInfo(out bios_verion, out bios_date, out bios_vendor);
+                    m_FlashMgr.GetBiosInfo(out bios_version, out bios_date, out bios_vendor);
                 }
             }
             catch (Exception ex)
@@ -78,7 +78,7 @@ namespace FlashBios.Features
                 return false;
             }
 
-            _txtBiosVersion.Text = bios_verion;
+            _txtBiosVersion.Text = bios_version;
             _txtBiosVendor.Text = bios_vendor;
 
             return true;

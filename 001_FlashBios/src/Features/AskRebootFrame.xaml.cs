@@ -208,7 +208,7 @@ namespace FlashBios.Features
                 Interval = 10000,
                 AutoReset = false,
             };
-            t.Elapsed += new ElapsedEventHandler(_delayTimer_Elapsed1);
+            t.Elapsed += new ElapsedEventHandler(_rebootTimer_Elapsed);
             t.Start();
 
             m_iCounter++;
@@ -236,7 +236,7 @@ namespace FlashBios.Features
                 showMahappMessage();
             }));
         }
-        private void _delayTimer_Elapsed1(object sender, ElapsedEventArgs e)
+        private void _rebootTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             this.Dispatcher.Invoke((Action)(() =>
             {

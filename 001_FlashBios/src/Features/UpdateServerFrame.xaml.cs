@@ -293,7 +293,7 @@ namespace FlashBios.Features
                 // both values are empty it stays empty.
                 if (!string.IsNullOrEmpty(szPartNumber) || !string.IsNullOrEmpty(szCurrModelName))
                 {
-                    szInstalled_Ver = GetCurrrntBiosVersion(szCurrModelName);
+                    szInstalled_Ver = GetCurrentBiosVersion(szCurrModelName);
                 }
                 // An empty installed or web version counts as the same version, so the
                 // confirmation box is shown whenever either is unknown.
@@ -384,7 +384,7 @@ namespace FlashBios.Features
         /// Returns the last space-separated word, for example "Board X F5" gives "F5"; empty or
         /// all-space input gives an empty string.
         /// </summary>
-        private string GetCurrrntBiosVersion(string modelname)
+        private string GetCurrentBiosVersion(string modelname)
         {
             string szBiosVer = string.Empty;
             string[] strArray = modelname.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);

@@ -16,12 +16,11 @@ namespace ctrllib
         OK,
         Cancel,
         Yes,
-        No,
-        Retry
+        No
     }
 
     /// <summary>
-    /// Modal message box of the suite. Retry has a single button, whose answer is Retry.
+    /// Modal message box of the suite. Retry has a single button, whose answer is OK.
     /// </summary>
     public static class CustomMessageBox
     {
@@ -45,7 +44,7 @@ namespace ctrllib
             switch (MessageBox.Show(message, title, shown))
             {
                 case MessageBoxResult.OK:
-                    return (button == CustomMessageBoxButton.Retry) ? CustomMessageBoxResult.Retry : CustomMessageBoxResult.OK;
+                    return CustomMessageBoxResult.OK;
                 case MessageBoxResult.Cancel:
                     return CustomMessageBoxResult.Cancel;
                 case MessageBoxResult.Yes:
